@@ -13,8 +13,7 @@ using MireVio.ModelViewer;
 using TriLibCore;
 using UnityEngine.Rendering.PostProcessing;
 using System.Threading.Tasks;
-using CADImporter;
-using CADImporterV2;
+using CADImporter_V2;
 using UnityEngine.Assertions;
 using WebSocketSharp;
 
@@ -425,7 +424,7 @@ public class MV_LoadModel : MonoBehaviour, IModelViewer, ISystem
             // place the GameObject in the scene
             this.OnModelLoaded(results);
 
-            var sceneSetupSystem = ServiceLocator.Default.GetSystem<ISceneSetupSystem>(throwIfNotFound: false);
+            var sceneSetupSystem = ServiceLocator.Default.GetSystem<ISceneSetupSystem>(optional: true);
             if (sceneSetupSystem != null)
             {
                 sceneSetupSystem.SetupModelInScene(results.gameObject, results.animationNames, context);

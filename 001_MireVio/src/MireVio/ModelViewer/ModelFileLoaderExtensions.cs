@@ -49,7 +49,7 @@ namespace MireVio.ModelViewer {
             return result;
         }
 
-        public static ExtensionFilter GetOSFileFilter(string[] fileExtensions)
+        public static ExtensionFilter GetOSFileFilter(this string[] fileExtensions)
         {
             return new ExtensionFilter(GetOSFileFilterString(fileExtensions), GetOSFileFilterArray(fileExtensions));
         }
@@ -77,7 +77,7 @@ namespace MireVio.ModelViewer {
         /// Union of all loaders' extensions in first-seen order; duplicates are removed
         /// case-sensitively, so ".FBX" and ".fbx" both stay.
         /// </summary>
-        public static string[] GetAllFileSupportedExtensions(IEnumerable<IModelAssetLoader> loaders)
+        public static string[] GetAllFileSupportedExtensions(this IEnumerable<IModelAssetLoader> loaders)
         {
             var formatList = new List<string>();
 

@@ -279,7 +279,7 @@ namespace MireVio.ModelViewer {
                 if (validRotationStart) {
                     Vector3 deltaPos = input.mousePosition - rLastPos;
                     if (touchInputThisFrame) {
-                        deltaPos = MultitouchPosition(0) - rLastPos;
+                        deltaPos = (Vector3)MultitouchPosition(0) - rLastPos;
                     }
 
                     deltaPos *= input.deltaTime * rotateSpeed;

@@ -1,0 +1,13 @@
+// Stand-in of the engine's Time (the engine is not available here): a fixed frame time of 1/60 s.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        public static float deltaTime
+        {
+            get { return 1f / 60f; }
+        }
+
+        public static int frameCount { get; internal set; }
+    }
+}
