@@ -3,6 +3,7 @@
 // comes from the environment variable WELRONOR_DISPLAYS (default 1), read when it loads and on each
 // Reconnect.
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -74,29 +75,46 @@ namespace MireVio
         [field: SerializeField] public DisplayTarget TargetDisplay { get; set; }
     }
 
+    /// <summary>
+    /// Loading the calibrations finishes in the frame after it starts (the posted work of the next
+    /// frame), as the device answers; the display count is read then.
+    /// </summary>
     public static class WELRONORDisplaySystem
     {
-        public static int WELRONORDisplayCount { get; private set; } = ReadDisplayCount();
+        static Task loading = Load();
+
+        public static int WELRONORDisplayCount { get; private set; }
 
         public static bool IsLoading
         {
-            get { return false; }
+            get { return !loading.IsCompleted; }
         }
 
-        static int ReadDisplayCount()
+        static Task Load()
         {
-            return int.TryParse(Environment.GetEnvironmentVariable("WELRONOR_DISPLAYS"), out int count) ? count : 1;
+            var done = new TaskCompletionSource<bool>();
+            loading = done.Task;
+            (SynchronizationContext.Current ?? new SynchronizationContext()).Post(_ =>
+            {
+                WELRONORDisplayCount = int.TryParse(Environment.GetEnvironmentVariable("WELRONOR_DISPLAYS"), out int count) ? count : 1;
+                done.SetResult(true);
+            }, null);
+            return loading;
         }
 
         public static Task WaitForCalibrations()
         {
-            return Task.CompletedTask;
+            return loading;
         }
 
         public static Task Reconnect()
         {
-            WELRONORDisplayCount = ReadDisplayCount();
-            return Task.CompletedTask;
+            return Load();
+        }
+
+        internal static void Reset()
+        {
+            Load();
         }
     }
 }

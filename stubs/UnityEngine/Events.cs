@@ -116,7 +116,7 @@ namespace UnityEditor.Events
             return persistent;
         }
 
-        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call)
+        public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call)
         {
             Call(unityEvent, call);
         }

@@ -667,6 +667,7 @@ namespace UnityEngine
             Sentry.Unity.SentryUnity.Reset();
             Unity.Services.Core.UnityServices.Reset();
             Unity.Services.Analytics.AnalyticsService.Instance.Reset();
+            MireVio.WELRONORDisplaySystem.Reset();
         }
 
         // =========================================================================================
