@@ -21,14 +21,25 @@ namespace TMPro
 
     public class TMP_Dropdown : Selectable
     {
+        [Serializable]
         public class OptionData
         {
-            public OptionData(string text)
+            [SerializeField] private string m_Text;
+
+            private OptionData()
             {
-                this.text = text;
             }
 
-            public string text { get; set; }
+            public OptionData(string text)
+            {
+                m_Text = text;
+            }
+
+            public string text
+            {
+                get { return m_Text; }
+                set { m_Text = value; }
+            }
         }
 
         [Serializable]
@@ -39,7 +50,12 @@ namespace TMPro
         [SerializeField] private int m_Value;
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public List<OptionData> options { get; set; } = new List<OptionData>();
+        [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
+
+        public List<OptionData> options
+        {
+            get { return m_Options; }
+        }
 
         public DropdownEvent onValueChanged
         {

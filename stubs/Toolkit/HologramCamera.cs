@@ -76,18 +76,18 @@ namespace MireVio
     }
 
     /// <summary>
-    /// Loading the calibrations finishes in the frame after it starts (the posted work of the next
-    /// frame), as the device answers; the display count is read then.
+    /// The calibrations start loading on first use and finish in the next frame (the posted work of
+    /// the next frame), as the device answers; the display count is read then.
     /// </summary>
     public static class WELRONORDisplaySystem
     {
-        static Task loading = Load();
+        static Task loading;
 
         public static int WELRONORDisplayCount { get; private set; }
 
         public static bool IsLoading
         {
-            get { return !loading.IsCompleted; }
+            get { return !WaitForCalibrations().IsCompleted; }
         }
 
         static Task Load()
@@ -104,7 +104,7 @@ namespace MireVio
 
         public static Task WaitForCalibrations()
         {
-            return loading;
+            return loading ?? Load();
         }
 
         public static Task Reconnect()
@@ -112,9 +112,12 @@ namespace MireVio
             return Load();
         }
 
+        /// <summary>
+        /// As at the start of a program: nothing loaded yet.
+        /// </summary>
         internal static void Reset()
         {
-            Load();
+            loading = null;
         }
     }
 }

@@ -64,7 +64,7 @@ namespace UnityEngine
         static readonly List<Component> startQueue = new List<Component>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Object> destroyQueue = new List<Object>();
-        static readonly MainThreadContext context = new MainThreadContext();
+        static MainThreadContext context = new MainThreadContext();
         static Thread mainThread;
         static int nextScene = 1;
         static int dontDestroyScene;
@@ -640,12 +640,13 @@ namespace UnityEngine
 
         /// <summary>
         /// Destroys every object and clears the scenes, the assets and the host's state, so a new
-        /// program can be built in this process.
+        /// program can be built in this process. Work still posted to the old main-thread context
+        /// never runs.
         /// </summary>
         public static void Reset()
         {
-            BindThread();
-            foreach (var root in AllRoots())
+            // Objects kept across scenes go last, so the others' OnDestroy still finds them.
+            foreach (var root in AllRoots().OrderBy(go => go.sceneHandle == dontDestroyScene))
             {
                 DestroyNow(root);
             }
@@ -654,9 +655,8 @@ namespace UnityEngine
             startQueue.Clear();
             coroutines.Clear();
             destroyQueue.Clear();
-            while (context.queue.TryDequeue(out _))
-            {
-            }
+            context = new MainThreadContext();
+            BindThread();
             dontDestroyScene = 0;
             activeScene = NewScene("Untitled");
             Resources.assets.Clear();
@@ -668,6 +668,7 @@ namespace UnityEngine
             Unity.Services.Core.UnityServices.Reset();
             Unity.Services.Analytics.AnalyticsService.Instance.Reset();
             MireVio.WELRONORDisplaySystem.Reset();
+            PlayerPrefs.Reset();
         }
 
         // =========================================================================================

@@ -76,6 +76,17 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// As at the start of a program: the file is read again on next use.
+        /// </summary>
+        internal static void Reset()
+        {
+            lock (Sync)
+            {
+                values = null;
+            }
+        }
+
         // Called under the lock. Loads the file on first use and whenever persistentDataPath changed.
         private static Dictionary<string, int> Cache()
         {

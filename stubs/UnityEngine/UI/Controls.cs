@@ -185,19 +185,35 @@ namespace UnityEngine.UI
 
     public class Dropdown : Selectable
     {
+        [Serializable]
         public class OptionData
         {
-            public OptionData(string text)
+            [SerializeField] private string m_Text;
+
+            private OptionData()
             {
-                this.text = text;
             }
 
-            public string text { get; set; }
+            public OptionData(string text)
+            {
+                m_Text = text;
+            }
+
+            public string text
+            {
+                get { return m_Text; }
+                set { m_Text = value; }
+            }
         }
 
         [SerializeField] private int m_Value;
 
-        public List<OptionData> options { get; set; } = new List<OptionData>();
+        [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
+
+        public List<OptionData> options
+        {
+            get { return m_Options; }
+        }
 
         /// <summary>
         /// Clamped to the options; ignored while there are none.

@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
+using UnityEngine.UI;
+using Xunit;
+
+namespace ViewerTests
+{
+    public class EnvironmentTests
+    {
+        [Fact]
+        public void BackgroundDepthLightAndDepthOfFieldFollowTheDesktopControlsInBothWindows()
+        {
+            using var viewer = new ViewerHost();
+            var hologram = ViewerHost.In<MV_LoadModel>(viewer.Hologram);
+            ViewerHost.In<MV_LoadModel>(viewer.Desktop).LoadModel(viewer.Write("two.obj", ViewerHost.TwoGroupObj));
+            var environments = new[] { ViewerHost.In<MV_Environment>(viewer.Desktop), ViewerHost.In<MV_Environment>(viewer.Hologram) };
+            Assert.True(ViewerHost.StepUntil(() => hologram.ImportedModelCount == 1 && environments.All(e => e.DynamicBox.IsBoxCreated)));
+            ViewerHost.Steps(3);
+            var walls = environments.Select(e => e.DynamicBox.GetComponentsInChildren<MeshFilter>().ToDictionary(f => f.name, f => f.sharedMesh.vertices)).ToArray();
+            Assert.Equal(9, walls[1].Count);
+            Assert.Equal(walls[1].Keys.OrderBy(n => n), walls[0].Keys.OrderBy(n => n));
+            Assert.All(walls[1], wall => Assert.All(wall.Value.Zip(walls[0][wall.Key]), v => Assert.True((v.First - v.Second).magnitude < 1e-3f, wall.Key)));
+
+            string[] backgrounds = { "boxBackground", "curvedBackground", "simpleBackground" };
+            Func<MV_Environment, float>[] depths =
+            {
+                e => e.DynamicBox.transform.Find("BackWall").localPosition.z,
+                e => ViewerHost.Field<GameObject>(e, "curvedBackground").transform.localScale.y,
+                e => ViewerHost.Field<GameObject>(e, "simpleBackground").transform.localPosition.z,
+            };
+            float[] slider = { 80, 20, 60 };
+            float[] depth = { 7, 24.8f, 18 };
+            for (int n = 3; n >= 0; n--)
+            {
+                Host.Command("set Background Dropdown " + n);
+                Assert.True(ViewerHost.StepUntil(() => environments.All(e => Enumerable.Range(0, 3).All(i => ViewerHost.Field<GameObject>(e, backgrounds[i]).activeSelf == (i == n)))));
+                Assert.Equal(n < 3, GameObject.Find("Depth Slider").GetComponent<Slider>().interactable);
+                if (n < 3)
+                {
+                    Assert.True(ViewerHost.StepUntil(() => environments.All(e => n > 0 || e.DynamicBox.IsBoxCreated)));
+                    Host.Command("set Depth Slider " + slider[n]);
+                    Assert.True(ViewerHost.StepUntil(() => environments.All(e => Math.Abs(depths[n](e) - depth[n]) < 1e-3f)));
+                }
+            }
+
+            Host.Command("set Light Slider 40");
+            Assert.True(ViewerHost.StepUntil(() => environments.All(e => ViewerHost.Field<Light>(e, "spotLight").intensity == 2)));
+            Host.Command("set DOF Slider 0.5");
+            ViewerHost.In<PostProcessVolume>(viewer.Hologram).profile.TryGetSettings(out DepthOfField dof);
+            Assert.True(ViewerHost.StepUntil(() => dof.intensity.value == 15));
+        }
+    }
+}
