@@ -70,7 +70,7 @@ public class CADImporter
 
         // Create a new parent object, temporarily parent us onto it.
         GameObject newparent = new GameObject("Box");
-        newparent.transform.SetParent(parent.transform);
+        newparent.transform.SetParent(parent.transform, false);
         newparent.transform.localScale = size;
 
         var meshFilter = newparent.AddComponent<MeshFilter>();

@@ -27,6 +27,7 @@ namespace CADImporterTests
             GameObject first = CADImporter.Import(stp, Option());
             Near(new Vector3(1, -2, 3), Child(first, "part").localPosition);
             Near(new Vector3(2, 4, 6), Child(first, "part/part_body/Box").localScale);
+            Near(Child(first, "part").position, Child(first, "part/part_body/Box").GetComponent<MeshRenderer>().bounds.center);
             Assert.True(File.Exists(x3d));
             Assert.Equal(
                 new[] { "Reading a STEP file..", "Found 2 points.", "Tessellating shapes (quality 5)..", "Writing X3D..", "Done." },
