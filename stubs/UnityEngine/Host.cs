@@ -762,10 +762,6 @@ namespace UnityEngine
             {
                 dropdown.value = int.Parse(value);
             }
-            else if (go.GetComponent<TMPro.TMP_Dropdown>() is TMPro.TMP_Dropdown tmpDropdown && tmpDropdown.IsInteractable())
-            {
-                tmpDropdown.value = int.Parse(value);
-            }
         }
 
         /// <summary>

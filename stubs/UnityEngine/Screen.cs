@@ -12,6 +12,10 @@ namespace UnityEngine
         {
             Screen.width = width;
             Screen.height = height;
+            foreach (var canvas in Object.FindObjectsOfType<Canvas>())
+            {
+                canvas.FitScreen();
+            }
         }
     }
 

@@ -190,7 +190,7 @@ namespace UnityEngine.UI
         {
             [SerializeField] private string m_Text;
 
-            private OptionData()
+            protected OptionData()
             {
             }
 
@@ -206,28 +206,68 @@ namespace UnityEngine.UI
             }
         }
 
-        [SerializeField] private int m_Value;
+        [Serializable]
+        public class DropdownEvent : UnityEvent<int>
+        {
+        }
 
+        [SerializeField] private int m_Value;
         [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
+        [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
         public List<OptionData> options
         {
             get { return m_Options; }
         }
 
-        /// <summary>
-        /// Clamped to the options; ignored while there are none.
-        /// </summary>
+        public DropdownEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
+        }
+
         public int value
         {
             get { return m_Value; }
-            set
+            set { Set(value, true); }
+        }
+
+        public void SetValueWithoutNotify(int input)
+        {
+            Set(input, false);
+        }
+
+        /// <summary>
+        /// Clamped to the options; ignored while there are none.
+        /// </summary>
+        void Set(int input, bool sendCallback)
+        {
+            if (m_Options.Count == 0)
             {
-                if (options.Count > 0)
-                {
-                    m_Value = Mathf.Clamp(value, 0, options.Count - 1);
-                }
+                return;
             }
+            int clamped = Mathf.Clamp(input, 0, m_Options.Count - 1);
+            if (clamped == m_Value)
+            {
+                return;
+            }
+            m_Value = clamped;
+            if (sendCallback)
+            {
+                m_OnValueChanged.Invoke(clamped);
+            }
+        }
+
+        public void ClearOptions()
+        {
+            m_Options.Clear();
+            m_Value = 0;
+        }
+
+        /// <summary>
+        /// Nothing is drawn, so there is no caption to refresh.
+        /// </summary>
+        public void RefreshShownValue()
+        {
         }
     }
 
@@ -259,7 +299,8 @@ namespace UnityEngine
 {
     /// <summary>
     /// A canvas over the whole screen: its RectTransform has the screen's size and sits at its
-    /// centre, as the engine lays out a screen-space canvas.
+    /// centre, as the engine lays out a screen-space canvas, from when it wakes and on every
+    /// change of the resolution.
     /// </summary>
     public sealed class Canvas : Behaviour
     {
@@ -270,10 +311,10 @@ namespace UnityEngine
         void Awake()
         {
             gameObject.AddComponent<RectTransform>();
-            Update();
+            FitScreen();
         }
 
-        void Update()
+        internal void FitScreen()
         {
             var rect = (RectTransform)transform;
             rect.sizeDelta = new Vector2(Screen.width, Screen.height);

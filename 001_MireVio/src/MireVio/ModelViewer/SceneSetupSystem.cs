@@ -23,7 +23,7 @@ namespace MireVio.ModelViewer {
         size = bounds.extents.magnitude;
         // Empty or zero-size bounds give NaN after the scale, so the model is not recentred then.
         if(!float.IsNaN(size)) {
-          model.transform.position = -bounds.center;
+          model.transform.position -= bounds.center;
         }
       }
 
