@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using TriLibCore.Interfaces;
 using TriLibCore.Obj.Reader;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace TriLibCore
 {
@@ -25,12 +24,11 @@ namespace TriLibCore
         }
 
         /// <summary>
-        /// Starts loading the file and returns at once. On the calling thread, later: after the
-        /// model is built, onProgress(context, 1), onLoad, then onMaterialsLoad; or, when the format
-        /// is not OBJ or the file can't be read, onError alone, with nothing built. The root object
-        /// is named after the file and parented under wrapperGameObject when one is given.
-        /// Exceptions thrown by the callbacks are not caught. Without a SynchronizationContext on
-        /// the calling thread, everything happens before this returns.
+        /// Starts loading the file and returns at once. Later, on the calling thread (through its
+        /// SynchronizationContext): after the model is built, onProgress(context, 1), onLoad, then
+        /// onMaterialsLoad; or, when the format is not OBJ or the file can't be read, onError alone,
+        /// with nothing built. The root object is named after the file and parented under
+        /// wrapperGameObject when one is given.
         /// </summary>
         public static AssetLoaderContext LoadModelFromFile(string path, Action<AssetLoaderContext> onLoad = null,
             Action<AssetLoaderContext> onMaterialsLoad = null, Action<AssetLoaderContext, float> onProgress = null,
@@ -38,138 +36,73 @@ namespace TriLibCore
             AssetLoaderOptions assetLoaderOptions = null)
         {
             var context = new AssetLoaderContext();
-            // Read here, not on the worker, so a later change of the static setting can't race.
-            bool parseVertexColors = ObjReader.ParseVertexColors;
             SynchronizationContext mainThread = SynchronizationContext.Current;
-
-            Action work = () =>
+            Task.Run(() =>
             {
                 ObjModel model = null;
                 Exception error = null;
                 try
                 {
-                    model = Read(path, parseVertexColors);
+                    string extension = Path.GetExtension(path);
+                    if (!string.Equals(extension, ".obj", StringComparison.OrdinalIgnoreCase))
+                    {
+                        throw new NotSupportedException("The file format '" + extension + "' is not supported by this model loader.");
+                    }
+                    model = ObjReader.Read(path);
                 }
                 catch (Exception e)
                 {
                     error = e;
                 }
-                SendOrPostCallback finish = _ => Finish(context, model, error, wrapperGameObject, onLoad, onMaterialsLoad, onProgress, onError);
-                if (mainThread == null)
+                mainThread.Post(_ =>
                 {
-                    finish(null);
-                }
-                else
-                {
-                    mainThread.Post(finish, null);
-                }
-            };
-
-            if (mainThread == null)
-            {
-                work();
-            }
-            else
-            {
-                Task.Run(work);
-            }
-            return context;
-        }
-
-        private static ObjModel Read(string path, bool parseVertexColors)
-        {
-            if (string.IsNullOrEmpty(path))
-            {
-                throw new ArgumentException("No model file path was given.", nameof(path));
-            }
-            string extension = Path.GetExtension(path);
-            if (!string.Equals(extension, ".obj", StringComparison.OrdinalIgnoreCase))
-            {
-                throw new NotSupportedException("The file format '" + extension + "' is not supported by this model loader.");
-            }
-            return ObjReader.Read(path, parseVertexColors);
-        }
-
-        private static void Finish(AssetLoaderContext context, ObjModel model, Exception error, GameObject wrapperGameObject,
-            Action<AssetLoaderContext> onLoad, Action<AssetLoaderContext> onMaterialsLoad,
-            Action<AssetLoaderContext, float> onProgress, Action<IContextualizedError> onError)
-        {
-            if (error == null)
-            {
-                try
-                {
+                    if (error != null)
+                    {
+                        onError?.Invoke(new ContextualizedError(error));
+                        return;
+                    }
                     Build(context, model, wrapperGameObject);
-                }
-                catch (Exception e)
-                {
-                    error = e;
-                }
-            }
-            if (error != null)
-            {
-                var contextualized = new ContextualizedError(error);
-                if (onError != null)
-                {
-                    onError(contextualized);
-                }
-                else
-                {
-                    Debug.LogError(error.Message);
-                }
-                return;
-            }
-            onProgress?.Invoke(context, 1f);
-            onLoad?.Invoke(context);
-            onMaterialsLoad?.Invoke(context);
+                    onProgress?.Invoke(context, 1f);
+                    onLoad?.Invoke(context);
+                    onMaterialsLoad?.Invoke(context);
+                }, null);
+            });
+            return context;
         }
 
         private static void Build(AssetLoaderContext context, ObjModel model, GameObject wrapperGameObject)
         {
             var root = new GameObject(model.Name);
-            try
+            if (wrapperGameObject != null)
             {
-                if (wrapperGameObject != null)
-                {
-                    root.transform.SetParent(wrapperGameObject.transform, false);
-                }
-                foreach (ObjGroup group in model.Groups)
-                {
-                    var part = new GameObject(group.Name);
-                    part.transform.SetParent(root.transform, false);
-
-                    var mesh = new Mesh();
-                    mesh.name = group.Name;
-                    mesh.SetVertices(group.Vertices);
-                    mesh.SetTriangles(group.Triangles, 0);
-                    if (group.UVs != null)
-                    {
-                        mesh.SetUVs(0, group.UVs);
-                    }
-                    if (group.Normals != null)
-                    {
-                        mesh.SetNormals(group.Normals);
-                    }
-                    else
-                    {
-                        mesh.RecalculateNormals();
-                    }
-                    if (group.Colors != null)
-                    {
-                        mesh.SetColors(group.Colors);
-                    }
-                    mesh.RecalculateBounds();
-
-                    part.AddComponent<MeshFilter>().sharedMesh = mesh;
-                    var material = new Material(Shader.Find("Standard"));
-                    material.name = group.Name;
-                    part.AddComponent<MeshRenderer>().sharedMaterial = material;
-                }
+                root.transform.SetParent(wrapperGameObject.transform, false);
             }
-            catch
+            foreach (ObjGroup group in model.Groups)
             {
-                // Nothing half-built is left in the scene.
-                Object.Destroy(root);
-                throw;
+                var part = new GameObject(group.Name);
+                part.transform.SetParent(root.transform, false);
+
+                var mesh = new Mesh();
+                mesh.name = group.Name;
+                mesh.SetVertices(group.Vertices);
+                mesh.SetTriangles(group.Triangles, 0);
+                if (group.UVs != null)
+                {
+                    mesh.SetUVs(0, group.UVs);
+                }
+                if (group.Normals != null)
+                {
+                    mesh.SetNormals(group.Normals);
+                }
+                else
+                {
+                    mesh.RecalculateNormals();
+                }
+
+                part.AddComponent<MeshFilter>().sharedMesh = mesh;
+                var material = new Material(Shader.Find("Standard"));
+                material.name = group.Name;
+                part.AddComponent<MeshRenderer>().sharedMaterial = material;
             }
             context.RootGameObject = root;
             context.RootModel = new RootModel();

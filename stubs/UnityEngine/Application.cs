@@ -27,7 +27,7 @@ namespace UnityEngine
             get { return true; }
         }
 
-        public static string version { get; set; } = "1.0.0";
+        public static string version { get; } = "1.0.0";
 
         public static RuntimePlatform platform
         {

@@ -19,12 +19,6 @@ namespace UnityEngine
             set { gameObject.name = value; }
         }
 
-        public string tag
-        {
-            get { return gameObject.tag; }
-            set { gameObject.tag = value; }
-        }
-
         // Lifecycle state kept by Host.
         internal bool awakeCalled;
         internal bool enableCalled;
@@ -33,11 +27,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return gameObject.GetComponent<T>();
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            return gameObject.TryGetComponent(out component);
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)

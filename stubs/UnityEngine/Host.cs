@@ -773,14 +773,13 @@ namespace UnityEngine
             {
                 return;
             }
-            var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
+            var data = new PointerEventData(EventSystem.current);
             foreach (var handler in go.GetComponents<IBeginDragHandler>())
             {
                 handler.OnBeginDrag(data);
             }
             Input.SetMouse(Input.mousePosition + (Vector3)delta, Enumerable.Empty<int>());
             data.delta = delta;
-            data.position = Input.mousePosition;
             foreach (var handler in go.GetComponents<IDragHandler>())
             {
                 handler.OnDrag(data);

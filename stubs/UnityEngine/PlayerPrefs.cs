@@ -47,26 +47,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DeleteKey(string key)
-        {
-            lock (Sync)
-            {
-                if (Cache().Remove(key))
-                {
-                    Write();
-                }
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (Sync)
-            {
-                Cache().Clear();
-                Write();
-            }
-        }
-
         public static void Save()
         {
             lock (Sync)

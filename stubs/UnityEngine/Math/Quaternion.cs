@@ -32,20 +32,6 @@ namespace UnityEngine
         public Vector3 eulerAngles
         {
             get { return ToEulerDegrees(this); }
-            set { this = Euler(value); }
-        }
-
-        public Quaternion normalized
-        {
-            get
-            {
-                float mag = (float)Math.Sqrt(Dot(this, this));
-                if (mag < Mathf.Epsilon)
-                {
-                    return identity;
-                }
-                return new Quaternion(x / mag, y / mag, z / mag, w / mag);
-            }
         }
 
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
@@ -89,16 +75,6 @@ namespace UnityEngine
         public static float Dot(Quaternion a, Quaternion b)
         {
             return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-        }
-
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            if (dot > 1f - kEpsilon)
-            {
-                return 0f;
-            }
-            return (float)(Math.Acos(dot) * 2.0 * (180.0 / Math.PI));
         }
 
         public static Quaternion Inverse(Quaternion rotation)
@@ -146,47 +122,6 @@ namespace UnityEngine
             return Euler(euler.x, euler.y, euler.z);
         }
 
-        public static Quaternion LookRotation(Vector3 forward)
-        {
-            return LookRotation(forward, Vector3.up);
-        }
-
-        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
-        {
-            double fx = forward.x, fy = forward.y, fz = forward.z;
-            double flen = Math.Sqrt(fx * fx + fy * fy + fz * fz);
-            if (flen < 1e-12)
-            {
-                // The engine logs "Look rotation viewing vector is zero" and gives identity.
-                return identity;
-            }
-            fx /= flen;
-            fy /= flen;
-            fz /= flen;
-
-            // right = cross(up, forward)
-            double rx = upwards.y * fz - upwards.z * fy;
-            double ry = upwards.z * fx - upwards.x * fz;
-            double rz = upwards.x * fy - upwards.y * fx;
-            double rlen = Math.Sqrt(rx * rx + ry * ry + rz * rz);
-            if (rlen < 1e-6)
-            {
-                // up is parallel to forward (or zero): shortest turn from the z axis to forward.
-                return FromForward(fx, fy, fz);
-            }
-            rx /= rlen;
-            ry /= rlen;
-            rz /= rlen;
-
-            // up = cross(forward, right)
-            double ux = fy * rz - fz * ry;
-            double uy = fz * rx - fx * rz;
-            double uz = fx * ry - fy * rx;
-
-            // Columns of the rotation matrix are right, up, forward.
-            return FromMatrix(rx, ux, fx, ry, uy, fy, rz, uz, fz);
-        }
-
         public override bool Equals(object other)
         {
             return other is Quaternion q && Equals(q);
@@ -206,65 +141,6 @@ namespace UnityEngine
         {
             CultureInfo c = CultureInfo.InvariantCulture;
             return "(" + x.ToString("F5", c) + ", " + y.ToString("F5", c) + ", " + z.ToString("F5", c) + ", " + w.ToString("F5", c) + ")";
-        }
-
-        private static Quaternion FromForward(double fx, double fy, double fz)
-        {
-            // axis = cross((0, 0, 1), f), cos(angle) = f.z
-            double ax = -fy;
-            double ay = fx;
-            double alen = Math.Sqrt(ax * ax + ay * ay);
-            if (alen < 1e-12)
-            {
-                return fz > 0.0 ? identity : new Quaternion(0f, 1f, 0f, 0f);
-            }
-            double angle = Math.Atan2(alen, fz);
-            double s = Math.Sin(angle * 0.5) / alen;
-            return new Quaternion((float)(ax * s), (float)(ay * s), 0f, (float)Math.Cos(angle * 0.5));
-        }
-
-        // Rotation matrix (row, column) to quaternion.
-        private static Quaternion FromMatrix(
-            double m00, double m01, double m02,
-            double m10, double m11, double m12,
-            double m20, double m21, double m22)
-        {
-            double qx, qy, qz, qw;
-            double trace = m00 + m11 + m22;
-            if (trace > 0.0)
-            {
-                double s = Math.Sqrt(trace + 1.0) * 2.0;
-                qw = 0.25 * s;
-                qx = (m21 - m12) / s;
-                qy = (m02 - m20) / s;
-                qz = (m10 - m01) / s;
-            }
-            else if (m00 > m11 && m00 > m22)
-            {
-                double s = Math.Sqrt(1.0 + m00 - m11 - m22) * 2.0;
-                qw = (m21 - m12) / s;
-                qx = 0.25 * s;
-                qy = (m01 + m10) / s;
-                qz = (m02 + m20) / s;
-            }
-            else if (m11 > m22)
-            {
-                double s = Math.Sqrt(1.0 + m11 - m00 - m22) * 2.0;
-                qw = (m02 - m20) / s;
-                qx = (m01 + m10) / s;
-                qy = 0.25 * s;
-                qz = (m12 + m21) / s;
-            }
-            else
-            {
-                double s = Math.Sqrt(1.0 + m22 - m00 - m11) * 2.0;
-                qw = (m10 - m01) / s;
-                qx = (m02 + m20) / s;
-                qy = (m12 + m21) / s;
-                qz = 0.25 * s;
-            }
-            double len = Math.Sqrt(qx * qx + qy * qy + qz * qz + qw * qw);
-            return new Quaternion((float)(qx / len), (float)(qy / len), (float)(qz / len), (float)(qw / len));
         }
 
         private static Vector3 ToEulerDegrees(Quaternion q)

@@ -37,7 +37,6 @@ namespace UnityEngine
         public float fieldOfView
         {
             get { return m_FieldOfView; }
-            set { m_FieldOfView = value; }
         }
 
         public Rect rect

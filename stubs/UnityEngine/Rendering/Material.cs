@@ -196,31 +196,21 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public int width { get; protected set; }
-        public int height { get; protected set; }
     }
 
     public sealed class Texture2D : Texture
     {
         public Texture2D(int width, int height)
         {
-            this.width = width;
-            this.height = height;
         }
 
         /// <summary>
-        /// Takes the size of a PNG image; other data is refused.
+        /// Takes PNG data; other data is refused. Nothing is decoded, as nothing is drawn.
         /// </summary>
         public bool LoadImage(byte[] data)
         {
             byte[] signature = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
-            if (data.Length < 24 || !data.Take(8).SequenceEqual(signature))
-            {
-                return false;
-            }
-            width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
-            height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
-            return true;
+            return data.Length >= 8 && data.Take(8).SequenceEqual(signature);
         }
     }
 

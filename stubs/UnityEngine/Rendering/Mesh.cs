@@ -33,11 +33,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3[] normals
-        {
-            get { return (Vector3[])normalArray.Clone(); }
-        }
-
         public Vector2[] uv
         {
             get { return (Vector2[])uvArray.Clone(); }

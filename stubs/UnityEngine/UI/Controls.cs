@@ -137,11 +137,6 @@ namespace UnityEngine.UI
         public float minValue
         {
             get { return m_MinValue; }
-            set
-            {
-                m_MinValue = value;
-                this.value = m_Value;
-            }
         }
 
         public float maxValue
@@ -202,7 +197,6 @@ namespace UnityEngine.UI
             public string text
             {
                 get { return m_Text; }
-                set { m_Text = value; }
             }
         }
 
@@ -304,9 +298,9 @@ namespace UnityEngine
     /// </summary>
     public sealed class Canvas : Behaviour
     {
-        public float scaleFactor { get; set; } = 1;
+        public float scaleFactor { get; } = 1;
 
-        public Camera worldCamera { get; set; }
+        public Camera worldCamera { get; }
 
         void Awake()
         {

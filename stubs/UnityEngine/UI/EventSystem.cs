@@ -42,7 +42,6 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
     }
 

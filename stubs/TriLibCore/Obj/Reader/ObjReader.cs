@@ -1,12 +1,11 @@
 // Replacement of the model-loading library TriLib (it can't be had here): the Wavefront OBJ reader.
-// It reads positions (with optional vertex colours), texture coordinates, normals, faces and o/g
-// groups into one mesh's worth of lists per group, converted from OBJ's right-handed coordinates to
-// the engine's left-handed ones (X negated, triangle winding reversed). Materials are not read.
+// It reads positions, texture coordinates, normals, faces and o/g groups into one mesh's worth of
+// lists per group, converted from OBJ's right-handed coordinates to the engine's left-handed ones
+// (X negated, triangle winding reversed). Materials and vertex colours are not read.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Text;
 using UnityEngine;
 
 namespace TriLibCore.Obj.Reader
@@ -14,8 +13,8 @@ namespace TriLibCore.Obj.Reader
     public static class ObjReader
     {
         /// <summary>
-        /// When true, the colours of "v x y z r g b" lines become the mesh colours; when false they
-        /// are ignored. Shared by every OBJ load in the process.
+        /// The library's setting for "v x y z r g b" colours; the viewer turns it off, and this
+        /// reader ignores such colours.
         /// </summary>
         public static bool ParseVertexColors;
 
@@ -23,58 +22,25 @@ namespace TriLibCore.Obj.Reader
         /// Reads the file; throws the IO error, or an InvalidDataException naming the line, when it
         /// can't. Runs on any thread: it touches no engine objects.
         /// </summary>
-        internal static ObjModel Read(string path, bool parseVertexColors)
+        internal static ObjModel Read(string path)
         {
             string fileName = Path.GetFileName(path);
             var model = new ObjModel { Name = Path.GetFileNameWithoutExtension(path) };
             var positions = new List<Vector3>();
-            var colors = new List<Color?>();
             var uvs = new List<Vector2>();
             var normals = new List<Vector3>();
             var group = new GroupBuilder(model.Name);
             int lineNumber = 0;
-            int firstLineNumber = 0;
-            var pending = new StringBuilder();
-
-            using (var reader = new StreamReader(path))
+            foreach (string line in File.ReadLines(path))
             {
-                string rawLine;
-                while ((rawLine = reader.ReadLine()) != null)
-                {
-                    lineNumber++;
-                    if (pending.Length == 0)
-                    {
-                        firstLineNumber = lineNumber;
-                    }
-                    // A backslash at the end of a line continues it on the next one.
-                    string trimmedEnd = rawLine.TrimEnd();
-                    if (trimmedEnd.EndsWith("\\", StringComparison.Ordinal))
-                    {
-                        pending.Append(trimmedEnd, 0, trimmedEnd.Length - 1).Append(' ');
-                        continue;
-                    }
-                    pending.Append(rawLine);
-                    string line = pending.ToString();
-                    pending.Clear();
-                    try
-                    {
-                        group = ReadLine(line, model, group, positions, colors, uvs, normals, parseVertexColors);
-                    }
-                    catch (FormatException e)
-                    {
-                        throw new InvalidDataException(fileName + "(" + firstLineNumber + "): " + e.Message, e);
-                    }
-                }
-            }
-            if (pending.Length > 0)
-            {
+                lineNumber++;
                 try
                 {
-                    group = ReadLine(pending.ToString(), model, group, positions, colors, uvs, normals, parseVertexColors);
+                    group = ReadLine(line, model, group, positions, uvs, normals);
                 }
                 catch (FormatException e)
                 {
-                    throw new InvalidDataException(fileName + "(" + firstLineNumber + "): " + e.Message, e);
+                    throw new InvalidDataException(fileName + "(" + lineNumber + "): " + e.Message, e);
                 }
             }
             group.FinishInto(model);
@@ -82,7 +48,7 @@ namespace TriLibCore.Obj.Reader
         }
 
         private static GroupBuilder ReadLine(string line, ObjModel model, GroupBuilder group, List<Vector3> positions,
-            List<Color?> colors, List<Vector2> uvs, List<Vector3> normals, bool parseVertexColors)
+            List<Vector2> uvs, List<Vector3> normals)
         {
             int comment = line.IndexOf('#');
             if (comment >= 0)
@@ -98,18 +64,9 @@ namespace TriLibCore.Obj.Reader
             switch (tokens[0])
             {
                 case "v":
-                {
                     Require(tokens, 3, "A vertex needs x, y and z.");
                     positions.Add(new Vector3(-Number(tokens[1]), Number(tokens[2]), Number(tokens[3])));
-                    Color? color = null;
-                    if (parseVertexColors && tokens.Length >= 7)
-                    {
-                        int first = tokens.Length - 3;
-                        color = new Color(Number(tokens[first]), Number(tokens[first + 1]), Number(tokens[first + 2]), 1f);
-                    }
-                    colors.Add(color);
                     break;
-                }
                 case "vt":
                     Require(tokens, 1, "A texture coordinate needs at least u.");
                     uvs.Add(new Vector2(Number(tokens[1]), tokens.Length > 2 ? Number(tokens[2]) : 0f));
@@ -123,7 +80,7 @@ namespace TriLibCore.Obj.Reader
                     var corners = new int[tokens.Length - 1];
                     for (int i = 1; i < tokens.Length; i++)
                     {
-                        corners[i - 1] = group.Corner(tokens[i], positions, colors, uvs, normals);
+                        corners[i - 1] = group.Corner(tokens[i], positions, uvs, normals);
                     }
                     // Fanned from the first corner, each triangle reversed for the handedness change.
                     for (int i = 1; i + 1 < corners.Length; i++)
@@ -190,10 +147,8 @@ namespace TriLibCore.Obj.Reader
             private readonly List<Vector3> vertices = new List<Vector3>();
             private readonly List<Vector2> uvs = new List<Vector2>();
             private readonly List<Vector3> normals = new List<Vector3>();
-            private readonly List<Color> colors = new List<Color>();
             private bool anyUV;
             private bool allNormals = true;
-            private bool anyColor;
 
             public readonly List<int> Triangles = new List<int>();
 
@@ -206,7 +161,7 @@ namespace TriLibCore.Obj.Reader
             /// The mesh vertex of one face corner ("v", "v/vt", "v//vn" or "v/vt/vn"); corners with
             /// the same three indices share one vertex.
             /// </summary>
-            public int Corner(string token, List<Vector3> positions, List<Color?> colorList, List<Vector2> uvList, List<Vector3> normalList)
+            public int Corner(string token, List<Vector3> positions, List<Vector2> uvList, List<Vector3> normalList)
             {
                 string[] parts = token.Split('/');
                 if (parts.Length > 3 || parts[0].Length == 0)
@@ -225,11 +180,8 @@ namespace TriLibCore.Obj.Reader
                 vertices.Add(positions[v]);
                 uvs.Add(vt >= 0 ? uvList[vt] : Vector2.zero);
                 normals.Add(vn >= 0 ? normalList[vn] : Vector3.zero);
-                Color? color = colorList[v];
-                colors.Add(color ?? Color.white);
                 anyUV |= vt >= 0;
                 allNormals &= vn >= 0;
-                anyColor |= color.HasValue;
                 return vertex;
             }
 
@@ -248,8 +200,7 @@ namespace TriLibCore.Obj.Reader
                     Vertices = vertices,
                     Triangles = Triangles,
                     UVs = anyUV ? uvs : null,
-                    Normals = allNormals ? normals : null,
-                    Colors = anyColor ? colors : null
+                    Normals = allNormals ? normals : null
                 });
             }
         }
@@ -265,8 +216,8 @@ namespace TriLibCore.Obj.Reader
     }
 
     /// <summary>
-    /// One o/g group as mesh lists, already in the engine's coordinates. UVs, Normals and Colors are
-    /// null when the file gives none for the group (normals: when any corner lacks one).
+    /// One o/g group as mesh lists, already in the engine's coordinates. UVs and Normals are null
+    /// when the file gives none for the group (normals: when any corner lacks one).
     /// </summary>
     internal sealed class ObjGroup
     {
@@ -275,6 +226,5 @@ namespace TriLibCore.Obj.Reader
         public List<int> Triangles;
         public List<Vector2> UVs;
         public List<Vector3> Normals;
-        public List<Color> Colors;
     }
 }
