@@ -75,7 +75,7 @@ namespace MireVio
                 {
                     data = await receiving.ReceiveAsync();
                 }
-                catch (Exception e) when (e is ObjectDisposedException || e is SocketException || e is NullReferenceException)
+                catch (Exception e) when (e is ObjectDisposedException || e is SocketException)
                 {
                     // Close disposes the socket, which ends the pending receive.
                     return;
