@@ -305,8 +305,8 @@ public class MV_Environment : MonoBehaviour
     
     public void BackgroundHandler(int index){
 
-        // Clears every background first so at most one is active. Index 3 and any unknown index
-        // leave none active, apart from the HDRI being turned off.
+        // Clears every background first so at most one is active. Index 4 shows the HDRI skybox;
+        // index 3 and any unknown index leave none active.
         DisableAllBackgrounds();
         switch (index)
         {
@@ -323,6 +323,10 @@ public class MV_Environment : MonoBehaviour
                 break;
 
             case 3:
+                break;
+
+            case 4:
+                ToggleHDRI(true);
                 break;
 
 

@@ -1,6 +1,6 @@
 // Stand-in of the engine's Playables for an animation clip (the engine is not available here): a
 // graph and a clip playable with their play state and time. The graphs here are in Manual update
-// mode, so time changes only when it is set.
+// mode: a playing clip's time advances when the graph is evaluated. Nothing is sampled onto objects.
 using System.Collections.Generic;
 
 namespace UnityEngine.Playables
@@ -45,6 +45,17 @@ namespace UnityEngine.Playables
 
         public void Play()
         {
+        }
+
+        public void Evaluate(float deltaTime)
+        {
+            foreach (var playable in data.playables)
+            {
+                if (playable.IsValid() && playable.GetPlayState() == PlayState.Playing)
+                {
+                    playable.SetTime(playable.GetTime() + deltaTime);
+                }
+            }
         }
 
         public void Destroy()

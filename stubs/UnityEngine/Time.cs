@@ -8,6 +8,17 @@ namespace UnityEngine
             get { return 1f / 60f; }
         }
 
+        public static float unscaledDeltaTime
+        {
+            get { return deltaTime; }
+        }
+
+        // One fixed step runs each frame.
+        public static float fixedDeltaTime
+        {
+            get { return deltaTime; }
+        }
+
         public static int frameCount { get; internal set; }
     }
 }

@@ -11,7 +11,7 @@ namespace ViewerTests
     public class DisplayTests
     {
         [Fact]
-        public void WithoutDisplayTheDesktopShowsUnableToConnectAndRetryReconnectsTheHologramWindow()
+        public void WithoutDisplayTheDesktopShowsUnableToConnectAndRetryReconnectsTheHologramWindowAndRelaunchStartsItAgain()
         {
             using var viewer = new ViewerHost(editor: false, displays: 0, buildHologram: false);
             var ui = ViewerHost.In<UIController>(viewer.Desktop);
@@ -35,6 +35,12 @@ namespace ViewerTests
             Environment.SetEnvironmentVariable("WELRONOR_DISPLAYS", "1");
             Host.Command("click Retry Button");
             Assert.True(ViewerHost.StepUntil(() => !unable.activeSelf));
+
+            ViewerHost.In<WELRONORViewController>(viewer.Desktop).ReLaunchWELRONORView();
+            var relaunched = ViewerHost.Field<Process>(manager, "process");
+            Assert.Equal("-welronor", relaunched.StartInfo.ArgumentList[^1]);
+            Assert.True(loading.activeSelf);
+            manager.CloseProcess();
         }
     }
 }

@@ -31,7 +31,7 @@ namespace ViewerTests
         }
 
         [Fact]
-        public void AnimationClipPlaybackPlaysPausesAndResetsItsClipThroughTheGraph()
+        public void AnimationClipPlaybackAdvancesPausesAndResetsItsClipThroughTheGraph()
         {
             Host.Reset();
             var clip = new AnimationClip { name = "Spin" };
@@ -40,7 +40,9 @@ namespace ViewerTests
             var playback = go.AddComponent<AnimationClipPlayback>().Set("clip", clip);
             go.SetActive(true);
             Assert.True(playback.IsPlaying);
-            Assert.NotNull(go.GetComponent<Animator>());
+            Host.Step();
+            Host.Step();
+            Assert.Equal(2 / 60f, playback.Time, 5);
 
             playback.Time = 1.5f;
             playback.Pause();
@@ -48,8 +50,11 @@ namespace ViewerTests
             Assert.False(playback.IsPlaying);
             Assert.Equal(1.5f, playback.Time);
             playback.Play();
-            Assert.True(playback.IsPlaying);
+            go.GetComponent<Animator>().updateMode = AnimatorUpdateMode.AnimatePhysics;
+            Host.Step();
+            Assert.Equal(1.5f + 1 / 60f, playback.Time, 5);
             playback.ResetAnimation();
+            Host.Step();
             Assert.False(playback.IsPlaying);
             Assert.Equal(0f, playback.Time);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using MireVio;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
@@ -10,7 +11,7 @@ namespace ViewerTests
     public class EnvironmentTests
     {
         [Fact]
-        public void BackgroundDepthLightAndDepthOfFieldFollowTheDesktopControlsInBothWindows()
+        public void BackgroundHdriDepthLightAndDepthOfFieldFollowTheDesktopControlsInBothWindows()
         {
             using var viewer = new ViewerHost();
             var hologram = ViewerHost.In<MV_LoadModel>(viewer.Hologram);
@@ -32,11 +33,19 @@ namespace ViewerTests
             };
             float[] slider = { 80, 20, 60 };
             float[] depth = { 7, 24.8f, 18 };
-            for (int n = 3; n >= 0; n--)
+            var desktopCamera = ViewerHost.Field<Transform>(environments[0], "camera2D").GetComponent<Camera>();
+            var hologramCamera = ViewerHost.Field<HologramCamera>(environments[1], "hologramCamera");
+            for (int n = 4; n >= 0; n--)
             {
                 Host.Command("set Background Dropdown " + n);
                 Assert.True(ViewerHost.StepUntil(() => environments.All(e => Enumerable.Range(0, 3).All(i => ViewerHost.Field<GameObject>(e, backgrounds[i]).activeSelf == (i == n)))));
                 Assert.Equal(n < 3, GameObject.Find("Depth Slider").GetComponent<Slider>().interactable);
+                Assert.True(ViewerHost.StepUntil(() => (RenderSettings.skybox != null) == (n == 4)));
+                if (n == 4)
+                {
+                    Assert.Equal(CameraClearFlags.Skybox, desktopCamera.clearFlags);
+                    Assert.True(ViewerHost.StepUntil(() => hologramCamera.CameraProperties.ClearFlags == CameraClearFlags.Skybox));
+                }
                 if (n < 3)
                 {
                     Assert.True(ViewerHost.StepUntil(() => environments.All(e => n > 0 || e.DynamicBox.IsBoxCreated)));

@@ -42,15 +42,23 @@ namespace MireVio.Dev
 
 		void FixedUpdate()
 		{
-			// Only one of FixedUpdate or Update runs the rebuild check, chosen by the animator's
-			// update mode.
-			if (animator.updateMode == AnimatorUpdateMode.AnimatePhysics) ManualPrepareFrame();
+			// Only one of FixedUpdate or Update runs the rebuild check and advances the graph, chosen
+			// by the animator's update mode.
+			if (animator.updateMode == AnimatorUpdateMode.AnimatePhysics)
+			{
+				ManualPrepareFrame();
+				graph.Evaluate(UnityEngine.Time.fixedDeltaTime);
+			}
 		}
 
 		void Update()
 		{
 			AnimatorUpdateMode updateMode = animator.updateMode;
-			if (updateMode == AnimatorUpdateMode.Normal || updateMode == AnimatorUpdateMode.UnscaledTime) ManualPrepareFrame();
+			if (updateMode == AnimatorUpdateMode.Normal || updateMode == AnimatorUpdateMode.UnscaledTime)
+			{
+				ManualPrepareFrame();
+				graph.Evaluate(updateMode == AnimatorUpdateMode.UnscaledTime ? UnityEngine.Time.unscaledDeltaTime : UnityEngine.Time.deltaTime);
+			}
 		}
 		#endregion
 
