@@ -24,7 +24,8 @@ namespace ViewerTests
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "MireVioExample.dll"));
             start.Environment["WELRONOR_DISPLAYS"] = "1";
             using var process = Process.Start(start);
-            process.StandardInput.Write("wait 4\nclick Import Button\n" + model + "\nwait 3\nquit\n");
+            // A left drag typed one mouse line a frame, as a user types it.
+            process.StandardInput.Write("wait 4\nclick Import Button\n" + model + "\nwait 3\nmouse 900 500 0\nwait 0.2\nmouse 950 500 0\nwait 0.2\nmouse 1000 520 0\nwait 0.2\nmouse 1000 520\nwait 1\nquit\n");
             process.StandardInput.Flush();
             string output = process.StandardOutput.ReadToEnd();
             Assert.True(process.WaitForExit(60000));
@@ -33,6 +34,10 @@ namespace ViewerTests
             Assert.Contains("Received IPC message: WELRONORWindowLoaded", output);
             Assert.Contains("Model fully loaded on Monitor2D.", output);
             Assert.Contains("Model fully loaded on WELRONOR.", output);
+            // The hologram camera turned by the drag, as the desktop window hears it through orbit sync.
+            string sync = output.Split('\n').Last(line => line.Contains("Received IPC message: {\"type\":\"MessageOrbitSync\""));
+            var message = JsonUtility.FromJson<MV_LoadModel.MessageObject>(sync.Substring(sync.IndexOf('{')));
+            Assert.InRange(JsonUtility.FromJson<MV_OrbitSync.MessageOrbitSync>(message.data).rotation.eulerAngles.y, 1f, 90f);
             using var hologramReceiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, ViewerScene.DesktopToHologramPort));
         }
 

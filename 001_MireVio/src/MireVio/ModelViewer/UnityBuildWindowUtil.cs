@@ -1,16 +1,19 @@
 using System;
-using System.Diagnostics;
+using System.Runtime.InteropServices;
 
 namespace MireVio.ModelViewer
 {
     public static class UnityBuildWindowUtil
     {
+        [DllImport("User32", EntryPoint="GetActiveWindow")]
+        private static extern IntPtr GetActiveWindow();
+
         /// <summary>
-        /// The main window handle of this process; the null handle when it has no window.
+        /// The main window handle of this process, as the window manager gives it.
         /// </summary>
         public static IntPtr GetMainWindowPtr()
         {
-            return Process.GetCurrentProcess().MainWindowHandle;
+            return GetActiveWindow();
         }
     }
 }
