@@ -1,11 +1,12 @@
 // Replacement of the model-loading library TriLib (it can't be had here): loads a model file into
-// GameObjects. Only Wavefront OBJ is read (see ObjReader); any other format ends in the error
-// callback. The file is read on a worker thread; the GameObjects are built, and the callbacks
+// GameObjects. Only Wavefront OBJ (see ObjReader) and COLLADA (see DaeReader) are read; any other
+// format ends in the error callback. The file is read on a worker thread; the GameObjects are built, and the callbacks
 // called, on the thread that started the load, through its SynchronizationContext.
 using System;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using TriLibCore.Dae.Reader;
 using TriLibCore.Interfaces;
 using TriLibCore.Obj.Reader;
 using UnityEngine;
@@ -26,7 +27,7 @@ namespace TriLibCore
         /// <summary>
         /// Starts loading the file and returns at once. Later, on the calling thread (through its
         /// SynchronizationContext): after the model is built, onProgress(context, 1), onLoad, then
-        /// onMaterialsLoad; or, when the format is not OBJ or the file can't be read, onError alone,
+        /// onMaterialsLoad; or, when the format is not OBJ or COLLADA or the file can't be read, onError alone,
         /// with nothing built. The root object is named after the file and parented under
         /// wrapperGameObject when one is given.
         /// </summary>
@@ -40,15 +41,23 @@ namespace TriLibCore
             Task.Run(() =>
             {
                 ObjModel model = null;
+                DaeModel daeModel = null;
                 Exception error = null;
                 try
                 {
                     string extension = Path.GetExtension(path);
-                    if (!string.Equals(extension, ".obj", StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(extension, ".dae", StringComparison.OrdinalIgnoreCase))
+                    {
+                        daeModel = DaeReader.Read(path);
+                    }
+                    else if (!string.Equals(extension, ".obj", StringComparison.OrdinalIgnoreCase))
                     {
                         throw new NotSupportedException("The file format '" + extension + "' is not supported by this model loader.");
                     }
-                    model = ObjReader.Read(path);
+                    else
+                    {
+                        model = ObjReader.Read(path);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -61,7 +70,14 @@ namespace TriLibCore
                         onError?.Invoke(new ContextualizedError(error));
                         return;
                     }
-                    Build(context, model, wrapperGameObject);
+                    if (daeModel != null)
+                    {
+                        DaeReader.Build(context, daeModel, wrapperGameObject);
+                    }
+                    else
+                    {
+                        Build(context, model, wrapperGameObject);
+                    }
                     onProgress?.Invoke(context, 1f);
                     onLoad?.Invoke(context);
                     onMaterialsLoad?.Invoke(context);
@@ -81,31 +97,38 @@ namespace TriLibCore
             {
                 var part = new GameObject(group.Name);
                 part.transform.SetParent(root.transform, false);
-
-                var mesh = new Mesh();
-                mesh.name = group.Name;
-                mesh.SetVertices(group.Vertices);
-                mesh.SetTriangles(group.Triangles, 0);
-                if (group.UVs != null)
-                {
-                    mesh.SetUVs(0, group.UVs);
-                }
-                if (group.Normals != null)
-                {
-                    mesh.SetNormals(group.Normals);
-                }
-                else
-                {
-                    mesh.RecalculateNormals();
-                }
-
-                part.AddComponent<MeshFilter>().sharedMesh = mesh;
-                var material = new Material(Shader.Find("Standard"));
-                material.name = group.Name;
-                part.AddComponent<MeshRenderer>().sharedMaterial = material;
+                AddMesh(part, group);
             }
             context.RootGameObject = root;
             context.RootModel = new RootModel();
+        }
+
+        /// <summary>
+        /// The group's mesh on the object, with a MeshRenderer and a default material.
+        /// </summary>
+        internal static void AddMesh(GameObject part, ObjGroup group)
+        {
+            var mesh = new Mesh();
+            mesh.name = group.Name;
+            mesh.SetVertices(group.Vertices);
+            mesh.SetTriangles(group.Triangles, 0);
+            if (group.UVs != null)
+            {
+                mesh.SetUVs(0, group.UVs);
+            }
+            if (group.Normals != null)
+            {
+                mesh.SetNormals(group.Normals);
+            }
+            else
+            {
+                mesh.RecalculateNormals();
+            }
+
+            part.AddComponent<MeshFilter>().sharedMesh = mesh;
+            var material = new Material(Shader.Find("Standard"));
+            material.name = group.Name;
+            part.AddComponent<MeshRenderer>().sharedMaterial = material;
         }
     }
 }

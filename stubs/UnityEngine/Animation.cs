@@ -1,6 +1,7 @@
 // Stand-in of the engine's legacy Animation, AnimationClip, AnimationCurve and Animator (the engine
 // is not available here): clips by name, play state, and a playing state's time advancing by
-// deltaTime x speed each frame. Curves are kept for their length; nothing is sampled onto objects.
+// deltaTime x speed each frame. A playing clip loops; each frame its localPosition curves are
+// sampled onto the transforms they name, other curves are kept for their length only.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -81,19 +82,36 @@ namespace UnityEngine
 
     public sealed class AnimationClip : Object
     {
-        readonly List<AnimationCurve> curves = new List<AnimationCurve>();
+        readonly List<(string path, string property, AnimationCurve curve)> curves = new List<(string, string, AnimationCurve)>();
 
         /// <summary>
         /// The time of the last key of its curves.
         /// </summary>
         public float length
         {
-            get { return curves.Select(c => c.keys.Select(k => k.time).DefaultIfEmpty(0).Max()).DefaultIfEmpty(0).Max(); }
+            get { return curves.Select(c => c.curve.keys.Select(k => k.time).DefaultIfEmpty(0).Max()).DefaultIfEmpty(0).Max(); }
         }
 
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
         {
-            curves.Add(curve);
+            curves.Add((relativePath, propertyName, curve));
+        }
+
+        /// <summary>
+        /// Sets the localPosition.x|y|z that the curves name, below go, to their values at the time.
+        /// </summary>
+        public void SampleAnimation(GameObject go, float time)
+        {
+            foreach (var (path, property, curve) in curves.Where(c => c.property.StartsWith("localPosition.")))
+            {
+                Transform target = path.Length == 0 ? go.transform : go.transform.Find(path);
+                if (target != null)
+                {
+                    Vector3 position = target.localPosition;
+                    position["xyz".IndexOf(property[property.Length - 1])] = curve.Evaluate(time);
+                    target.localPosition = position;
+                }
+            }
         }
     }
 
@@ -171,6 +189,8 @@ namespace UnityEngine
             foreach (var state in states.Where(s => s.playing))
             {
                 state.time += Time.deltaTime * state.speed;
+                float length = state.clip.length;
+                state.clip.SampleAnimation(gameObject, length > 0 ? state.time % length : 0);
             }
         }
     }

@@ -1,5 +1,5 @@
 // Replacement of the model-loading library TriLib (it can't be had here): an animation of a loaded
-// model. The only format read here (OBJ) has none, so nothing implements it.
+// model, one clip of a COLLADA file (OBJ has none).
 namespace TriLibCore.Interfaces
 {
     public interface IAnimation

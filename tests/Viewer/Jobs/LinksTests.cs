@@ -36,9 +36,8 @@ namespace ViewerTests
             var rect = (RectTransform)version.transform;
             Assert.Equal("v" + Application.version, version.text);
             Assert.Equal(rect.rect.height / 2, rect.anchoredPosition.y);
-            ServiceLocator.Default.AddExternalSystem(new RigLoader());
             var desktop = ViewerHost.In<MV_LoadModel>(viewer.Desktop);
-            desktop.LoadModel(viewer.Write("rig.anim", ""));
+            desktop.LoadModel(Path.Combine(AppContext.BaseDirectory, "Data", "rig.dae"));
             Assert.True(ViewerHost.StepUntil(() => desktop.ImportedModelCount == 1));
             var panel = (RectTransform)GameObject.Find("Animation Panel").transform;
             Assert.Equal(panel.rect.height + rect.rect.height / 2, rect.anchoredPosition.y);
