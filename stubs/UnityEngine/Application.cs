@@ -40,13 +40,14 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Set by the host; by default a folder of the user's application data.
+        /// Set by the host; by default a folder of the user's application data, which is made when
+        /// it doesn't exist yet (so the path is never relative).
         /// </summary>
         public static string persistentDataPath { get; set; } = DefaultDataPath;
 
         static string DefaultDataPath
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "MireVio"); }
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "MireVio"); }
         }
 
         public static int targetFrameRate { get; set; } = -1;

@@ -603,7 +603,16 @@ namespace UnityEngine
                     }
                     else
                     {
-                        Command(command);
+                        // As the engine does with a script callback: a handler's exception is logged
+                        // and the frames go on.
+                        try
+                        {
+                            Command(command);
+                        }
+                        catch (Exception e)
+                        {
+                            Debug.LogException(e);
+                        }
                     }
                 }
                 double frameTime = 1.0 / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60);
