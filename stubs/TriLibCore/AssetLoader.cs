@@ -70,14 +70,21 @@ namespace TriLibCore
                         onError?.Invoke(new ContextualizedError(error));
                         return;
                     }
+                    var root = new GameObject(daeModel != null ? daeModel.Name : model.Name);
+                    if (wrapperGameObject != null)
+                    {
+                        root.transform.SetParent(wrapperGameObject.transform, false);
+                    }
+                    context.RootModel = new RootModel();
                     if (daeModel != null)
                     {
-                        DaeReader.Build(context, daeModel, wrapperGameObject);
+                        DaeReader.Build(root, daeModel, context.RootModel);
                     }
                     else
                     {
-                        Build(context, model, wrapperGameObject);
+                        Build(root, model);
                     }
+                    context.RootGameObject = root;
                     onProgress?.Invoke(context, 1f);
                     onLoad?.Invoke(context);
                     onMaterialsLoad?.Invoke(context);
@@ -86,21 +93,14 @@ namespace TriLibCore
             return context;
         }
 
-        private static void Build(AssetLoaderContext context, ObjModel model, GameObject wrapperGameObject)
+        private static void Build(GameObject root, ObjModel model)
         {
-            var root = new GameObject(model.Name);
-            if (wrapperGameObject != null)
-            {
-                root.transform.SetParent(wrapperGameObject.transform, false);
-            }
             foreach (ObjGroup group in model.Groups)
             {
                 var part = new GameObject(group.Name);
                 part.transform.SetParent(root.transform, false);
                 AddMesh(part, group);
             }
-            context.RootGameObject = root;
-            context.RootModel = new RootModel();
         }
 
         /// <summary>

@@ -19,17 +19,17 @@ static int read_program(pid_t pid, char *exe, char *args, size_t size, size_t *l
     char path[64];
     snprintf(path, sizeof path, "/proc/%d/exe", (int)pid);
     ssize_t n = readlink(path, exe, PATH_MAX - 1);
-    snprintf(path, sizeof path, "/proc/%d/cmdline", (int)pid);
-    FILE *file = fopen(path, "rb");
-    if (n < 0 || file == NULL)
+    if (n < 0)
     {
-        if (file != NULL)
-        {
-            fclose(file);
-        }
         return 0;
     }
     exe[n] = '\0';
+    snprintf(path, sizeof path, "/proc/%d/cmdline", (int)pid);
+    FILE *file = fopen(path, "rb");
+    if (file == NULL)
+    {
+        return 0;
+    }
     size_t read = fread(args, 1, size, file);
     fclose(file);
     size_t name = strnlen(args, read) + 1;

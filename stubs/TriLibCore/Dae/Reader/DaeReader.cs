@@ -56,22 +56,16 @@ namespace TriLibCore.Dae.Reader
         }
 
         /// <summary>
-        /// Builds the read nodes under a root named after the file, and the clips as legacy clips on
-        /// an Animation at the root, listed in the RootModel in file order.
+        /// Builds the read nodes under the root, and the clips as legacy clips on an Animation at the
+        /// root, listed in the RootModel in file order.
         /// </summary>
-        internal static void Build(AssetLoaderContext context, DaeModel model, GameObject wrapperGameObject)
+        internal static void Build(GameObject root, DaeModel model, RootModel rootModel)
         {
-            var root = new GameObject(model.Name);
-            if (wrapperGameObject != null)
-            {
-                root.transform.SetParent(wrapperGameObject.transform, false);
-            }
             var paths = new Dictionary<string, string>();
             foreach (DaeNode node in model.Nodes)
             {
                 BuildNode(node, root.transform, "", paths);
             }
-            context.RootModel = new RootModel();
             if (model.Clips.Count > 0)
             {
                 var animation = root.AddComponent<UnityEngine.Animation>();
@@ -86,10 +80,9 @@ namespace TriLibCore.Dae.Reader
                         }
                     }
                     animation.AddClip(clip, read.Name);
-                    context.RootModel.AllAnimations.Add(new DaeAnimation(read.Name));
+                    rootModel.AllAnimations.Add(new DaeAnimation(read.Name));
                 }
             }
-            context.RootGameObject = root;
         }
 
         private static void BuildNode(DaeNode node, Transform parent, string parentPath, Dictionary<string, string> paths)
@@ -180,8 +173,7 @@ namespace TriLibCore.Dae.Reader
             {
                 return null;
             }
-            XElement positionInput = vertices.Elements("input").First(i => (string)i.Attribute("semantic") == "POSITION");
-            float[] positions = Numbers(Find(ids, (string)positionInput.Attribute("source")).Element("float_array"));
+            float[] positions = InputValues(vertices, "POSITION", ids);
             var group = new ObjGroup
             {
                 Name = (string)geometry.Attribute("name") ?? (string)geometry.Attribute("id"),
@@ -216,15 +208,23 @@ namespace TriLibCore.Dae.Reader
         private static DaeChannel ReadChannel(XElement channel, Dictionary<string, XElement> ids, float start)
         {
             XElement sampler = Find(ids, (string)channel.Attribute("source"));
-            float[] Source(string semantic) => Numbers(Find(ids, (string)sampler.Elements("input").First(i => (string)i.Attribute("semantic") == semantic).Attribute("source")).Element("float_array"));
-            float[] times = Source("INPUT");
-            float[] values = Source("OUTPUT");
+            float[] times = InputValues(sampler, "INPUT", ids);
+            float[] values = InputValues(sampler, "OUTPUT", ids);
             return new DaeChannel
             {
                 NodeId = ((string)channel.Attribute("target")).Split('/')[0],
                 Times = times.Select(t => t - start).ToArray(),
                 Values = Enumerable.Range(0, times.Length).Select(i => Mirrored(values, 3 * i)).ToArray()
             };
+        }
+
+        /// <summary>
+        /// The numbers of the source that the element's input of that semantic names.
+        /// </summary>
+        private static float[] InputValues(XElement element, string semantic, Dictionary<string, XElement> ids)
+        {
+            XElement input = element.Elements("input").First(i => (string)i.Attribute("semantic") == semantic);
+            return Numbers(Find(ids, (string)input.Attribute("source")).Element("float_array"));
         }
 
         private static XElement Find(Dictionary<string, XElement> ids, string url)
