@@ -30,10 +30,12 @@ public class CADImporter
         // Exactly iSize bytes are read as ANSI, so the native text needs no terminator.
         Debug.Log(Marshal.PtrToStringAnsi(message, iSize));
     }
+    // The native side keeps the callback, so the delegate is held here and never collected.
+    private static readonly LogDelegate logDelegate = LogMessageFromCpp;
     public static void ShowLog()//输出Log
     {
         // Registers the logger with the native library; this is called before each conversion.
-        InitCSharpDelegate(LogMessageFromCpp);
+        InitCSharpDelegate(logDelegate);
     }
 
 
@@ -49,6 +51,8 @@ public class CADImporter
     private int lineIndex = 0;
 
     public static List<ProgressLog> ProgressLogs;
+    // Conversion tasks, the log watcher and the main thread share the list through this lock.
+    private static readonly object progressLock = new object();
     /// <summary>
     /// There is one entry per conversion, keyed by the input path with a .log extension. currentLog
     /// follows the log file as it changes.
@@ -435,6 +439,7 @@ public class CADImporter
             shininess = Tools.FloatFromAttribute(node, "shininessFactor");
             specularColor = Tools.Vector3FromAttribute(node, "specularFactor");
             diffuseColor = Tools.Vector3FromAttribute(node, "diffuseFactor");
+            diffuseColor.w = 1;
             emissiveColor = Tools.Vector3FromAttribute(node, "emissionColor");
             // ambientFactor is a vector, so its length serves as one intensity. For example,
             // (1,1,1) gives about 1.732.
@@ -457,15 +462,15 @@ public class CADImporter
             emissiveColor = Tools.Vector3FromAttribute(node, "emissiveColor");
             ambientIntensity = Tools.FloatFromAttribute(node, "ambientIntensity");
             var transparency = Tools.FloatFromAttribute(node, "transparency");
-            // A transparency of 0 means opaque. Any other value is used directly as alpha, so 0.3
-            // gives alpha 0.3.
+            // A transparency of 0 means opaque. Any other value gives alpha 1 - transparency, so
+            // 0.3 gives alpha 0.7.
             if (transparency == 0)
             {
                 diffuseColor.w = 1;
             }
             else
             {
-                diffuseColor.w=transparency;
+                diffuseColor.w=1 - transparency;
             }
             
         }
@@ -912,9 +917,8 @@ public class CADImporter
     }
     private Color rgb_to_srgb(Color rgb)
     {
-        // Alpha goes through the same curve. 0 stays 0 and 1 stays about 1, but 0.5 becomes about
-        // 0.735.
-        return new Color(rgb_to_srgb(rgb.r), rgb_to_srgb(rgb.g), rgb_to_srgb(rgb.b), rgb_to_srgb(rgb.a));
+        // Alpha is not a colour and is kept as it is.
+        return new Color(rgb_to_srgb(rgb.r), rgb_to_srgb(rgb.g), rgb_to_srgb(rgb.b), rgb.a);
     }
 
     private TransformInfo ReadTransform(XmlNode transformNode)
@@ -1148,6 +1152,11 @@ public class CADImporter
     }
     private GameObject ReadCAD(string cadData, Shader shader, float quality = 7.0f, bool usePhysicalMaterialColor = true, bool useMetallic = false)
     {
+        // No text means the conversion failed, and nothing is built.
+        if (cadData == null)
+        {
+            return null;
+        }
         Tools.ClearConsole();
         // Every "&" is escaped before parsing. The 0x13 control character is removed because XML
         // 1.0 does not allow it.
@@ -1160,7 +1169,7 @@ public class CADImporter
         var SceneNode = xmlDoc.SelectSingleNode("X3D").SelectSingleNode("Scene");
         GameObject scene = new GameObject("Scene");
 
-        ReadNode(SceneNode, scene, null, usePhysicalMaterialColor, useMetallic, shader);
+        ReadNode(SceneNode, scene, "", usePhysicalMaterialColor, useMetallic, shader);
         // This must run after the tree is built, because it regroups the objects created under
         // "GD&T".
         SetGDTParent(scene);
@@ -1241,9 +1250,12 @@ public class CADImporter
         // "C:/parts/a.x3d".
         if (!File.Exists(xmlPath) && !option.useCast || option.useCast == true)
         {
-            if (ProgressLogs == null)
+            lock (progressLock)
             {
-                ProgressLogs = new List<ProgressLog>();
+                if (ProgressLogs == null)
+                {
+                    ProgressLogs = new List<ProgressLog>();
+                }
             }
             int index1 = cadPath.LastIndexOf(".");
             // The progress key is the input path with its extension replaced by .log. GetProgress
@@ -1253,7 +1265,10 @@ public class CADImporter
             logEntity.count = 3;
             logEntity.currentLog = "Reading a STEP file..";
             logEntity.path = logPath;
-            ProgressLogs.Add(logEntity);
+            lock (progressLock)
+            {
+                ProgressLogs.Add(logEntity);
+            }
             // The directory is cut at the last '/', and watch_changed normalises to '/', so
             // progress matching expects forward-slash paths.
             int index2 = cadPath.LastIndexOf("/") + 1;
@@ -1263,7 +1278,15 @@ public class CADImporter
             byte[] bytes1 = Encoding.UTF8.GetBytes(cadPath);
             cadPath = Encoding.UTF8.GetString(bytes1);
             //转换stp为x3d
-            IntPtr p = CADImport(cadPath, option.meshResolution, option.useEdge, option.useGDT, true);           
+            IntPtr p;
+            try
+            {
+                p = CADImport(cadPath, option.meshResolution, option.useEdge, option.useGDT, true);
+            }
+            finally
+            {
+                watcher.Dispose();
+            }
             // The native result is read as ANSI text up to its first NUL.
             strout = Marshal.PtrToStringAnsi(p);
             if (string.IsNullOrEmpty(strout))
@@ -1274,10 +1297,6 @@ public class CADImporter
             {
                 Debug.LogWarning(strout);
                 return null;
-            }
-            else
-            {
-                watcher.Dispose();
             }
         }
         else
@@ -1340,7 +1359,16 @@ public class CADImporter
         Task _threadSql = new Task(() =>
         {
            
-            string str_out = GetCADString(cadPath, option);
+            // A failed read or conversion still calls back, with null.
+            string str_out = null;
+            try
+            {
+                str_out = GetCADString(cadPath, option);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
             MainContext.Post(delegate (object x) {
                 GameObject _progressout = SetCADScene(str_out, option);
                 // The callback runs on the main thread.
@@ -1361,7 +1389,15 @@ public class CADImporter
         Task _threadSql = new Task(() =>
         {
 
-            string str_out = GetCADString(cadPath, option);
+            string str_out = null;
+            try
+            {
+                str_out = GetCADString(cadPath, option);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
             MainContext.Post(delegate (object x) {
                 GameObject _progressout = SetCADScene(str_out, option);
                 callback(_progressout);
@@ -1424,7 +1460,10 @@ public class CADImporter
         }
         int index1 = cadPath.LastIndexOf(".");
         string logPath = cadPath.Substring(0, index1) + ".log";
-        return ProgressLogs.Find(x => x.path == logPath);
+        lock (progressLock)
+        {
+            return ProgressLogs.Find(x => x.path == logPath);
+        }
     }
 
     #region Watcher
@@ -1466,7 +1505,11 @@ public class CADImporter
         // This runs on a watcher thread. Backslashes become '/' to match keys built from cadPath,
         // and currentLog gets the last line written so far.
         string logPath = e.FullPath.Replace("\\", "/");
-        ProgressLog logEntity = ProgressLogs.Find(x => x.path == logPath);
+        ProgressLog logEntity;
+        lock (progressLock)
+        {
+            logEntity = ProgressLogs.Find(x => x.path == logPath);
+        }
         if (logEntity != null)
         {
             String[] contextArrStr = File.ReadAllLines(logPath);

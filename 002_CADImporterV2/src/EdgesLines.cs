@@ -18,6 +18,16 @@ namespace CADImporter_V2 {
         }
 
         /// <summary>
+        /// The hidden material is released here; OnRenderObject builds it again when drawing
+        /// resumes.
+        /// </summary>
+        private void OnDisable() {
+            if (lineMaterial) {
+                DestroyImmediate(lineMaterial);
+            }
+        }
+
+        /// <summary>
         /// The material is built once and kept across calls. HideAndDontSave keeps it out of the
         /// scene and out of saving, which matters because this also runs in edit mode.
         /// </summary>

@@ -43,11 +43,11 @@ namespace CADImporterTests
         }
 
         [Fact]
-        public void Import_InvalidStepThrowsOnTheMissingTextAndWritesNothing()
+        public void Import_InvalidStepGivesNothingAndWritesNothing()
         {
             string stp = Write("bad.stp", "not a STEP file");
 
-            Assert.Throws<NullReferenceException>(() => CADImporter.Import(stp, Option()));
+            Assert.Null(CADImporter.Import(stp, Option()));
             Assert.Equal(new[] { stp }, Directory.GetFiles(dir));
         }
 
@@ -81,6 +81,28 @@ namespace CADImporterTests
             Assert.Same(RenderShader, Child(scene, "part/part_body/Box").GetComponent<MeshRenderer>().sharedMaterial.shader);
             Assert.Equal(Path.Combine(dir, "part.log"), CADImporter.GetProgress(stp).path);
             Assert.Null(CADImporter.GetProgress(Path.Combine(dir, "other.stp")));
+        }
+
+        [Fact]
+        public void TaskImport_CallsBackWithNothingWhenTheFolderIsMissing()
+        {
+            GameObject scene = null;
+            bool called = false;
+
+            CADImporter.TaskImport(Path.Combine(dir, "gone", "part.stp"), go =>
+            {
+                scene = go;
+                called = true;
+            });
+            var clock = Stopwatch.StartNew();
+            while (!called && clock.Elapsed < TimeSpan.FromSeconds(5))
+            {
+                Host.Step();
+                Thread.Sleep(5);
+            }
+
+            Assert.True(called);
+            Assert.Null(scene);
         }
     }
 }

@@ -17,6 +17,7 @@ namespace CADImporterTests
         [Fact]
         public void Import_ReadsTheX3DBesideTheStepName()
         {
+            string png = Write("t.png", "");
             GameObject scene = ImportX3D(
                 "<Transform id=\"asm\" translation=\"1 2 3\" rotation=\"1 0 0 0.5235988\" scale=\"2 2 2\"><Group>" +
                 "<Transform id=\"part\" translation=\"0 4 0\">" +
@@ -25,6 +26,8 @@ namespace CADImporterTests
                 "</Transform></Group></Transform>" +
                 "<Transform id=\"glass\"><Shape DEF=\"pane\"><Appearance>" +
                 "<Material id=\"glassMat\" diffuseColor=\"0.5 0.5 0.5\" transparency=\"0.3\"/></Appearance>" + Triangle + "</Shape></Transform>" +
+                "<Shape DEF=\"css\"><Appearance><CommonSurfaceShader id=\"cssMat\" diffuseFactor=\"0.5 0.5 0.5\"/>" +
+                "<ImageTexture url=\"" + png + "\"/></Appearance>" + Triangle + "</Shape>" +
                 "<Transform id=\"copy\" translation=\"9 0 0\"><Group USE=\"part\"/></Transform>" +
                 "<Group DEF=\"GD&T\"><Group DEF=\"Dimension_1\"/><Group DEF=\"FCF_1\"/><Group DEF=\"Note_1\"/>" +
                 "<Group DEF=\"Datum_A\"/><Group DEF=\"Text_1\"/></Group>");
@@ -59,10 +62,14 @@ namespace CADImporterTests
 
             Material glass = Child(scene, "glass/pane").GetComponent<MeshRenderer>().sharedMaterial;
             Assert.Equal("glassMat", glass.name);
-            Near(new Color(0.7354f, 0.7354f, 0.7354f, 0.5838f), glass.color);
+            Near(new Color(0.7354f, 0.7354f, 0.7354f, 0.7f), glass.color);
             Assert.Equal(3000, glass.renderQueue);
             Assert.True(glass.IsKeywordEnabled("_ALPHAPREMULTIPLY_ON"));
             Assert.Equal(0, glass.GetInt("_ZWrite"));
+            Material css = Child(scene, "css").GetComponent<MeshRenderer>().sharedMaterial;
+            Near(new Color(0.7354f, 0.7354f, 0.7354f, 1), css.color);
+            Assert.Equal(2000, css.renderQueue);
+            Assert.NotNull(css.mainTexture);
 
             Transform copy = Child(scene, "copy");
             Assert.Equal(1, copy.childCount);
