@@ -79,6 +79,9 @@ namespace ViewerTests
             desktop.LoadModel(Path.Combine(viewer.Folder, "missing.obj"));
             desktop.LoadModel(viewer.Write("notes.txt", "not a model"));
             ViewerHost.Steps(10);
+            // A file that the CAD kernel refuses ends the load, so importing is possible again.
+            desktop.LoadModel(viewer.Write("bad.stp", "not a STEP file"));
+            Assert.True(ViewerHost.StepUntil(() => ViewerHost.Field<UnityEngine.UI.Button>(ui, "importModelButton").interactable));
             Assert.Equal(2, desktop.ImportedModelCount);
             Assert.Equal(2, hologram.ImportedModelCount);
             Assert.True(ViewerHost.Field<GameObject>(ui, "loadModelFailedScreen").activeSelf);

@@ -26,6 +26,12 @@ namespace MireVio.ModelViewer {
       // The task finishes only when the import callback runs; no path here sets an exception.
       CADImporter.TaskImport(filePath,
                 (mainObject) => {
+                  // A failed import calls back with nothing, which the viewer reports as a load
+                  // that returned no GameObject.
+                  if (mainObject == null) {
+                    tcs.TrySetResult(new ModelLoadResults { gameObject = null, animationNames = null });
+                    return;
+                  }
                   mainObject.name = name;
                   // instead of using EdgesLines scripts, we will use the vertex color for lines (if available)
                   foreach (var go in mainObject.GetComponentsInChildren<EdgesLines>()) {
