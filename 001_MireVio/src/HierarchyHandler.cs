@@ -288,7 +288,7 @@ public class HierarchyHandler : MonoBehaviour
 
     public void PassOnMessage(string message)
     {
-        ipc.SendData(message);
+        ipc?.SendData(message);
     }
 
     // receive message invoke method
@@ -326,7 +326,8 @@ public class HierarchyHandler : MonoBehaviour
     private void ResetToDefaultHierarchyValuesOnChange()
     {
         SelectAllToggle(false);
-        for (int i = 0; i > currentModelGameObjects.Count; i++)
+        // Starts at 1: the model root at index 0 is shown or hidden by the model viewer itself.
+        for (int i = 1; i < currentModelGameObjects.Count; i++)
         {
             ShowHideObjectToggle(i, false);
         }
@@ -383,7 +384,7 @@ public class HierarchyHandler : MonoBehaviour
             }
         }
 
-        if (dma.Is2D)
+        if (dma.Is2D && ipc != null)
         {
             // Only the 2D app forwards, which keeps the WELRONOR from sending the message back.
             ipc.SendData($"SelectAll:{isOn.ToString()}");

@@ -96,9 +96,9 @@ public class HierarchyItemInfo : MonoBehaviour
             // recursively loops through children of children to set their active/not active on a parents toggle
             if (childInfo.children.Count != 0)
             {
-                // Passes the inverted value, so grandchildren are set to the same hidden state as
-                // children; it also flips that child's arrow sprite.
-                childInfo.ShowHideChildren(!value);
+                // Passes the same value, so grandchildren take the same hidden state as children;
+                // it also sets that child's arrow sprite.
+                childInfo.ShowHideChildren(value);
             }
 
         }

@@ -70,6 +70,7 @@ public class MV_Environment : MonoBehaviour
         {
             spotLightInitialRange = spotLight.range;
             initialSpotAngle = spotLight.spotAngle;
+            while (WELRONORDisplaySystem.IsLoading) { yield return null; }
             SetSpotlightFromAspect();
         }
 
@@ -125,6 +126,10 @@ public class MV_Environment : MonoBehaviour
         if (ipc != null)
         {
             ipc.OnMessageReceived -= ReceiveMessage;
+        }
+        if (modelViewer != null)
+        {
+            modelViewer.onModelLoaded -= OnModelLoaded;
         }
     }
 
@@ -234,8 +239,8 @@ public class MV_Environment : MonoBehaviour
 
     void SetSpotlightFromAspect()
     {
-        // Returns at once while loading; this runs only once from Start, so the spotlight is never
-        // adjusted if the display is still loading at that point.
+        // Returns at once while loading; Start waits for the display system to load before it calls
+        // this once.
         while (WELRONORDisplaySystem.IsLoading) { return; }
         if (spotLight != null)
         {

@@ -279,9 +279,9 @@ public class MV_LoadModel : MonoBehaviour, IModelViewer, ISystem
                 break;
             case "MessagePlayAnimation":
                 var dataPlayAnimation = messageObject.GetData<MessagePlayAnimation>();
-                // skipIPC is true for the same reason; this assumes an active model with an
-                // animation manager exists.
-                ActiveAnimations.PlayAnimation(dataPlayAnimation.animName, true);
+                // skipIPC is true for the same reason; without an active model with an animation
+                // manager there is nothing to play.
+                ActiveAnimations?.PlayAnimation(dataPlayAnimation.animName, true);
                 break;
             case "MessageSetPostProcessingActive":
                 if (this.postProcessLayer != null)
@@ -397,7 +397,6 @@ public class MV_LoadModel : MonoBehaviour, IModelViewer, ISystem
 
                 if (results.gameObject != null)
                 {
-                    results.gameObject.AddComponent<MV_ModelInfo>();
                     results.gameObject.GetComponent<MV_ModelInfo>().fileExtension = fileExtension;
                 }
             }

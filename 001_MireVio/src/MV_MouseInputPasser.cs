@@ -181,7 +181,7 @@ public class MV_MouseInputPasser : MonoBehaviour
         }
     }
     
-    async void NetworkReadThread( object args )
+    void NetworkReadThread( object args )
     {
         CancellationToken cancelToken = (CancellationToken) args;
         Task cancelTask = Task.Delay(-1, cancelToken); // Task that cancels when cancelToken is canceled
@@ -192,8 +192,8 @@ public class MV_MouseInputPasser : MonoBehaviour
             {
                 Task<(byte[], DateTime)> receiveTask = inputChannel.ReceiveAsync();
                 // When cancellation wins the race, the loop exits without touching the unfinished
-                // receive.
-                if ( (await Task.WhenAny(receiveTask, cancelTask)).IsCanceled )
+                // receive. The thread waits here, so joining it waits for the loop to end.
+                if ( Task.WhenAny(receiveTask, cancelTask).Result.IsCanceled )
                     break;
                 (byte[] bytes, DateTime sendTime) = receiveTask.Result;
                 string messageJSON = Encoding.UTF8.GetString(bytes);
@@ -201,6 +201,8 @@ public class MV_MouseInputPasser : MonoBehaviour
                 // are only touched from the coroutine.
                 OnWELRONORMessageReceived(messageJSON, sendTime);
             }
+            // The sending process closed its end, so no more frames can come.
+            catch ( AggregateException e ) when ( e.InnerException is System.IO.EndOfStreamException ) { break; }
             catch ( Exception e ) {
                 Debug.LogException(e); }
             Thread.Sleep(10);
@@ -213,6 +215,9 @@ public class MV_MouseInputPasser : MonoBehaviour
         // succeeded.
         while ( startTask == null || !startTask.IsCompleted )
             yield return null;
+        // Setup failed and has logged why; there is no channel to send on.
+        if ( inputChannel == null )
+            yield break;
         
         sendThread = new Thread( NetworkSendThread );
         sendThread.Start( cancellation.Token );
@@ -222,6 +227,8 @@ public class MV_MouseInputPasser : MonoBehaviour
     {
         while ( startTask == null || !startTask.IsCompleted )
             yield return null;
+        if ( inputChannel == null )
+            yield break;
         readThread = new Thread( NetworkReadThread );
         readThread.Start( cancellation.Token );
 

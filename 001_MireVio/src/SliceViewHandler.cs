@@ -129,7 +129,7 @@ public class SliceViewHandler : MonoBehaviour
         
         // Only the control screen owns the toggles and sliders. The display only drives planes
         // through messages.
-        if (dma.Is2D) {
+        if (dma != null && dma.Is2D) {
             InitializeUIElements();
         }
         
@@ -148,7 +148,9 @@ public class SliceViewHandler : MonoBehaviour
         if (mvl != null)
         {
             mvl.onModelLoaded -= ProperlyReset;
+            mvl.onModelLoaded -= DisableGLTFSlice;
             mvl.onActiveModelChanged -= ProperlyReset;
+            mvl.onActiveModelChanged -= DisableGLTFSlice;
         }
     }
 
@@ -260,8 +262,9 @@ public class SliceViewHandler : MonoBehaviour
         // cover every renderer.
         Renderer[] models = model == null ? new Renderer[]{} : model.GetComponentsInChildren<Renderer>();
         
-        // get collective bounds of the collision box for the 3d model
-        currentModelBounds = new Bounds(models[0].bounds.center, Vector3.zero);
+        // get collective bounds of the collision box for the 3d model; a model without renderers
+        // has empty bounds at the origin
+        currentModelBounds = new Bounds(models.Length > 0 ? models[0].bounds.center : Vector3.zero, Vector3.zero);
         foreach (Renderer m in models)
         {
             currentModelBounds.Encapsulate(m.bounds);
@@ -282,7 +285,7 @@ public class SliceViewHandler : MonoBehaviour
         Renderer[] models = mvl.ActiveModel.gameObject.GetComponentsInChildren<Renderer>();
         
         // get collective bounds of the collision box for the 3d model
-        currentModelBounds = new Bounds(models[0].bounds.center, Vector3.zero);
+        currentModelBounds = new Bounds(models.Length > 0 ? models[0].bounds.center : Vector3.zero, Vector3.zero);
         foreach (Renderer m in models)
         {
             currentModelBounds.Encapsulate(m.bounds);

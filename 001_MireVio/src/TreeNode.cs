@@ -34,10 +34,12 @@ public class TreeNode<T>
             BuildChildNodes();
         }
 
+        // Children are built before this node is attached to a parent, so Parent is null here and
+        // this node becomes the root of its subtree; a parent built later takes the subtree over.
         if (Parent == null)
         {
-            Root = this;
-            this.TotalNodeCount++;
+            SetRoot(this);
+            this.TotalNodeCount = 1 + Children.Sum(child => child.TotalNodeCount);
         } else {
             Root = Parent.Root;
             Root.TotalNodeCount++;
@@ -80,9 +82,10 @@ public class TreeNode<T>
                 // Create list of all children nodes of a node w/o renderers
                 foreach (TreeNode<T> n in node.Children.ToList())
                 {
-                    // Lifted nodes take this node's child depth in place of the removed parent's.
-                    // They are appended after the existing children.
-                    n.Depth = Depth + 1;
+                    // Lifted nodes take this node's child depth in place of the removed parent's,
+                    // and their descendants move up with them. They are appended after the
+                    // existing children.
+                    n.SetDepth(Depth + 1);
                     // Add nodes with renderers to the parent node, so parents children list can be resized
                     AddChild(n);
                 }
@@ -95,6 +98,20 @@ public class TreeNode<T>
        
     }
     
+    private void SetRoot(TreeNode<T> root)
+    {
+        Root = root;
+        foreach (TreeNode<T> child in Children)
+            child.SetRoot(root);
+    }
+
+    private void SetDepth(int depth)
+    {
+        Depth = depth;
+        foreach (TreeNode<T> child in Children)
+            child.SetDepth(depth + 1);
+    }
+
     public void AddChild(TreeNode<T> child)
     {
         child.Parent = this;

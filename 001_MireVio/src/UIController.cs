@@ -137,6 +137,11 @@ public class UIController : MonoBehaviour
         }
     }
 
+    private void OnDestroy() {
+        // The manager's event is static, so it would otherwise keep calling a destroyed controller.
+        DualMonitorApplicationManager.OnError -= OpenFailedScreen;
+    }
+
     private void Update() {
         if (!dma.IsWELRONOR && loadingPanel.activeSelf) {
             // The spinner turns by rotationAmount every frame, but only while the loading panel is
@@ -214,7 +219,12 @@ public class UIController : MonoBehaviour
     }
 
     public void PopulateAnimationDropdown(GameObject model) {
-        MV_AnimationManager animManager = model.GetComponent<MV_AnimationManager>();
+        MV_AnimationManager animManager = model != null ? model.GetComponent<MV_AnimationManager>() : null;
+        // Without a model or an animation manager there is nothing to list; the caller hides the
+        // animation panel.
+        if (animManager == null) {
+            return;
+        }
 
         // Populate animation dropdown
         List<TMP_Dropdown.OptionData> animationOptions = new List<TMP_Dropdown.OptionData>();
@@ -458,13 +468,14 @@ public class UIController : MonoBehaviour
             string message = "BackgroundValue:" + backgroundDropdown.value.ToString();
 
             // Backgrounds 3 and 4 have no depth handling in OnBackgroundDepthSliderChange, so the
-            // depth slider is disabled and dimmed while one of them is selected.
+            // depth slider is disabled and dimmed while one of them is selected. It is dimmed or
+            // brightened only when it changes between enabled and disabled.
             if (backgroundDropdown.value == 3 || backgroundDropdown.value == 4) {
+                if (zBackgroundSlider.interactable) { DarkenImageColor(zBackgroundSlider.gameObject, true); }
                 zBackgroundSlider.interactable = false;
-                DarkenImageColor(zBackgroundSlider.gameObject, true);
             } else {
+                if (!zBackgroundSlider.interactable) { DarkenImageColor(zBackgroundSlider.gameObject, false); }
                 zBackgroundSlider.interactable = true;
-                DarkenImageColor(zBackgroundSlider.gameObject, false);
             }
             ipc.SendData(message);
         }
@@ -524,9 +535,9 @@ public class UIController : MonoBehaviour
                 }
             } else {
                 if (image.gameObject.name != "Background") {
-                    // Lerp with t = 1 returns exactly white, which resets the tint instead of
-                    // blending toward it.
-                    image.color = Color.Lerp(image.color, Color.white, 1);
+                    // Undoes the darkening: the colour moves back out from black to twice its
+                    // distance, which restores the original tint.
+                    image.color = Color.LerpUnclamped(Color.black, image.color, 2);
                 }
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using MireVio;
+using MireVioExample;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
@@ -59,6 +60,25 @@ namespace ViewerTests
             Host.Command("set DOF Slider 0.5");
             ViewerHost.In<PostProcessVolume>(viewer.Hologram).profile.TryGetSettings(out DepthOfField dof);
             Assert.True(ViewerHost.StepUntil(() => dof.intensity.value == 15));
+
+            // A box of three by two cells keeps its walls, floor and ceiling joined to the moved back wall.
+            var box = environments[1].DynamicBox.Set("meshSubdivisionsX", 3);
+            box.RecreateBox();
+            Assert.True(ViewerHost.StepUntil(() => box.IsBoxCreated));
+            Host.Step();
+            box.ChangeBackWallZ(3);
+            Vector3[] World(string wall) => box.ConvertLocalToWorldVerts(box.transform.Find(wall).gameObject);
+            var back = World("BackWall");
+            for (int i = 0; i < 4; i++)
+            {
+                SliceTests.Near(back[i], World("Floor")[8 + i]);
+                SliceTests.Near(back[8 + i], World("Ceiling")[i]);
+                if (i < 3)
+                {
+                    SliceTests.Near(back[4 * i], World("LeftWall")[4 * i + 3]);
+                    SliceTests.Near(back[4 * i + 3], World("RightWall")[4 * i]);
+                }
+            }
         }
     }
 }

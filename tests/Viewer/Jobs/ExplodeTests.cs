@@ -34,6 +34,17 @@ namespace ViewerTests
             windows[0].LoadModel(viewer.Write("rig.glb", ""));
             Assert.True(ViewerHost.StepUntil(() => windows.All(w => w.ImportedModelCount == 2)));
             Assert.False(GameObject.Find("Explode Slider").GetComponent<Slider>().interactable);
+
+            // Back on the exploded model, its parts stand where they were before the explode.
+            Host.Command("set Models Dropdown 0");
+            Assert.True(ViewerHost.StepUntil(() => windows.All(w => w.ActiveModelIndex == 0)));
+            for (int w = 0; w < 2; w++)
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    SliceTests.Near(original[w][i], parts[w][i].transform.position);
+                }
+            }
         }
     }
 }

@@ -60,6 +60,17 @@ namespace ViewerTests
             Expect((w, p) => parts[w][p].sharedMaterial == selected[w]);
             Host.Command($"click {Item("asm")}/Select Toggle");
             Expect((w, p) => parts[w][p].sharedMaterial == original[w][p]);
+
+            // A part left hidden is shown again when another model loads; collapsing a row hides
+            // its child rows and theirs.
+            Host.Command($"click {Item("C")}/Visibility Toggle");
+            Expect((w, p) => parts[w][p].gameObject.activeSelf == (p == 0));
+            windows[0].LoadModel(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Data", "rig.dae"));
+            Assert.True(ViewerHost.StepUntil(() => windows.All(w => w.ImportedModelCount == 2)));
+            Expect((w, p) => parts[w][p].gameObject.activeSelf);
+            Host.Step();
+            Host.Command($"click {Item("rig")}/Children Toggle");
+            Assert.All(new[] { "Base", "Arm" }, row => Assert.False(content.Find($"{row} Container/{row}").gameObject.activeSelf, row));
         }
     }
 }

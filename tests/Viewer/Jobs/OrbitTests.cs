@@ -84,6 +84,16 @@ namespace ViewerTests
             Gesture("mouse 1080 400 0", "mouse 1080 400", "mouse 1080 400 0", "mouse 1080 400");
             ViewerHost.Steps(40);
             Assert.Equal(target, camera.transform.position);
+
+            // Two fingers spreading by 40 px in one frame zoom in by a few percent.
+            camera.CameraProperties.Size = 5;
+            WELRONORNetworkInput Pinch(float spread, TouchPhase second) => new WELRONORNetworkInput(Vector3.zero, new bool[5], new bool[5], new bool[5], 0, 2,
+                new[] { new Touch { position = new Vector2(900, 500), phase = TouchPhase.Moved }, new Touch { position = new Vector2(900 + spread, 500), phase = second } },
+                1920, 1080, 1 / 60f, false);
+            WELRONORNetworkInput.AddFrame(Pinch(100, TouchPhase.Began));
+            WELRONORNetworkInput.AddFrame(Pinch(140, TouchPhase.Moved));
+            Host.Step();
+            Assert.InRange(camera.CameraProperties.Size, 4.5f, 4.99f);
         }
 
         [Fact]

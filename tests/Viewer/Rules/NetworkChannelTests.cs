@@ -64,6 +64,10 @@ namespace ViewerRuleTests
                     Assert.Equal(new byte[] { 1, 2, 3 }, data);
                     Assert.InRange(fromTime, before, after);
                     Assert.Equal(largest, (await receiver.ReceiveAsync().WaitAsync(Limit)).data);
+
+                    // Once the sender has closed, a receive ends instead of giving the last frame again.
+                    sender.Dispose();
+                    await Assert.ThrowsAsync<EndOfStreamException>(() => receiver.ReceiveAsync().WaitAsync(Limit));
                 }
                 finally
                 {
@@ -108,6 +112,23 @@ namespace ViewerRuleTests
                 {
                     receiver?.Dispose();
                 }
+            });
+        }
+
+        [Fact]
+        public void CancelledWaitForAPeerReleasesThePort()
+        {
+            Host.Reset();
+            int port = FreeTcpPort();
+            RunWithTimeout(async () =>
+            {
+                using var cancel = new CancellationTokenSource();
+                var receiverTask = TCPNetworkChannel.Create(InterProcessCommunicator.Role.Receiver, 0, port, cancel.Token);
+                cancel.Cancel();
+                await Assert.ThrowsAsync<TaskCanceledException>(() => receiverTask.WaitAsync(Limit));
+                var listener = new TcpListener(IPAddress.Loopback, port);
+                listener.Start();
+                listener.Stop();
             });
         }
 

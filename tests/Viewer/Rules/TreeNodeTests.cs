@@ -37,6 +37,8 @@ namespace ViewerRuleTests
             Assert.Same(wheel, root.Children[1].GameObject);
             Assert.Empty(root.Children[0].Children);
             Assert.Equal("Model\n-Body\n-Wheel\n--Hub\n-Axle\n", root.PrintTree());
+            Assert.Equal(5, root.TotalNodeCount);
+            Assert.Same(root, root.Children[1].Children[0].Root);
         }
     }
 }

@@ -38,6 +38,11 @@ namespace ViewerRuleTests
             Assert.Equal(TouchPhase.Moved, back.GetTouch(0).phase);
             Assert.Equal(new Vector2(30, 40), back.GetTouch(1).position);
             Assert.Equal(TouchPhase.Ended, back.GetTouch(1).phase);
+
+            // A sixth touch is counted but not carried.
+            var six = new WELRONORNetworkInput(Vector3.zero, new bool[5], new bool[5], new bool[5], 0, 6, new Touch[6], 800, 600, 0.02f, false);
+            message = JsonUtility.FromJson<MV_LoadModel.MessageObject>(six.AsMessageObjectString());
+            Assert.Equal(6, JsonUtility.FromJson<WELRONORNetworkInput>(message.data).touchCount);
         }
     }
 }

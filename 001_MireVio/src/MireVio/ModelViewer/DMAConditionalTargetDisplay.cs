@@ -61,6 +61,7 @@ namespace MireVio.ModelViewer
 
         private void Release()
         {
+            applied = false;
             if (hologramCamera != null)
                 hologramCamera.TargetDisplay = prevHologramCameraDisplay;
         }

@@ -338,7 +338,9 @@ namespace MireVio.ModelViewer
                 if (obj != null)
                 {
                     // Destroy is deferred to the end of the frame, so the objects still exist
-                    // briefly after the references are cleared.
+                    // briefly after the references are cleared. The mesh built for the wall goes
+                    // with it.
+                    Destroy(obj.GetComponent<MeshFilter>().sharedMesh);
                     Destroy(obj);
                 }
             }
@@ -440,11 +442,13 @@ namespace MireVio.ModelViewer
             Vector3[] backWallWorldVerts = ConvertLocalToWorldVerts(backWall);
 
             Vector3[] leftWallWorldVerts = ConvertLocalToWorldVerts(leftWall);
-            // The fixed indices assume a 3 by 3 vertex grid (subdivisions of 2). Back wall 0, 3, 6
-            // are its left column bottom to top; 2, 5, 8 its right column.
-            leftWallWorldVerts[8] = backWallWorldVerts[6];
-            leftWallWorldVerts[5] = backWallWorldVerts[3];
-            leftWallWorldVerts[2] = backWallWorldVerts[0];
+            // Every quad is a grid of rows of vertsPerRow vertices, bottom row first. The back
+            // wall's first column is its left edge and its last column its right edge; the left
+            // wall's last column lies at backWallDistance.
+            int vertsPerRow = meshSubdivisionsX + 1;
+            int topRow = meshSubdivisionsY * vertsPerRow;
+            for (int y = 0; y <= topRow; y += vertsPerRow)
+                leftWallWorldVerts[y + meshSubdivisionsX] = backWallWorldVerts[y];
             // Shared corners are matched in world space because each wall has its own transform,
             // then converted back into each wall's local space.
             leftWallMesh.vertices = ConvertWorldToLocalVerts(leftWall, leftWallWorldVerts);
@@ -452,29 +456,25 @@ namespace MireVio.ModelViewer
             leftWallMesh.RecalculateNormals();
 
             Vector3[] rightWallWorldVerts = ConvertLocalToWorldVerts(rightWall);
-            rightWallWorldVerts[6] = backWallWorldVerts[8];
-            rightWallWorldVerts[3] = backWallWorldVerts[5];
-            rightWallWorldVerts[0] = backWallWorldVerts[2];
+            for (int y = 0; y <= topRow; y += vertsPerRow)
+                rightWallWorldVerts[y] = backWallWorldVerts[y + meshSubdivisionsX];
             rightWallMesh.vertices = ConvertWorldToLocalVerts(rightWall, rightWallWorldVerts);
             rightWallMesh.RecalculateBounds();
             rightWallMesh.RecalculateNormals();
 
             Vector3[] floorWorldVerts = ConvertLocalToWorldVerts(floor);
-            // Floor row 2 (indices 6 to 8) is its far edge at backWallDistance and is pinned to
-            // the back wall's bottom row.
-            floorWorldVerts[6] = backWallWorldVerts[0];
-            floorWorldVerts[7] = backWallWorldVerts[1];
-            floorWorldVerts[8] = backWallWorldVerts[2];
+            // The floor's top row is its far edge at backWallDistance and is pinned to the back
+            // wall's bottom row.
+            for (int x = 0; x < vertsPerRow; x++)
+                floorWorldVerts[topRow + x] = backWallWorldVerts[x];
             floorMesh.vertices = ConvertWorldToLocalVerts(floor, floorWorldVerts);
             floorMesh.RecalculateBounds();
             floorMesh.RecalculateNormals();
 
             Vector3[] ceilingWorldVerts = ConvertLocalToWorldVerts(ceiling);
-            // Ceiling row 0 lies at backWallDistance, so it is pinned to the back wall's top row
-            // (6 to 8).
-            ceilingWorldVerts[0] = backWallWorldVerts[6];
-            ceilingWorldVerts[1] = backWallWorldVerts[7];
-            ceilingWorldVerts[2] = backWallWorldVerts[8];
+            // Ceiling row 0 lies at backWallDistance, so it is pinned to the back wall's top row.
+            for (int x = 0; x < vertsPerRow; x++)
+                ceilingWorldVerts[x] = backWallWorldVerts[topRow + x];
             ceilingMesh.vertices = ConvertWorldToLocalVerts(ceiling, ceilingWorldVerts);
             ceilingMesh.RecalculateBounds();
             ceilingMesh.RecalculateNormals();

@@ -89,6 +89,9 @@ namespace MireVio.ModelViewer
         private void GatherTargets(GameObject root)
         {
             if (explodeSlider != null && !explodeSlider.interactable) explodeSlider.interactable = true;
+            // The parts gathered before go back to their original positions first, so a model
+            // left exploded is whole again when it is shown or gathered next.
+            Explode(0, false);
             objectsToExplode.Clear();
             originalPositions.Clear();
             directions.Clear();
@@ -157,7 +160,7 @@ namespace MireVio.ModelViewer
             // value.ToString() uses the current culture while ReceiveMessage parses with
             // float.Parse in the current culture, so both processes need a matching decimal
             // separator.
-            if (sendOverIPC) ipc.SendData($"Explode:{value.ToString()}");
+            if (sendOverIPC && ipc != null) ipc.SendData($"Explode:{value.ToString()}");
         }
 
         private void ReceiveMessage(string message)

@@ -399,7 +399,9 @@ namespace MireVio.ModelViewer {
                 HologramCamera hCam = HologramCamera.Instance;
                 
                 float prevViewSize = hCam.CameraProperties.Size;
-                float zoomFactor = deltaDist * multitouchZoomSpeed * prevViewSize;
+                // Pixels are scaled by the frame time, as pan and rotate do, so a 10 px change at
+                // 60 fps and speed 0.1 resizes the view by about 1.7%.
+                float zoomFactor = deltaDist * input.deltaTime * multitouchZoomSpeed * prevViewSize;
 
                 // Spreading fingers gives a negative delta and shrinks size, zooming in; the
                 // baseline updates only when a zoom is applied.

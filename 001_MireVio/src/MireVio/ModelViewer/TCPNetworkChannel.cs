@@ -64,6 +64,7 @@ namespace MireVio.ModelViewer
                 channel.client = new TcpClient();
                 if ((await Task.WhenAny(channel.client.ConnectAsync(IPAddress.Loopback, senderPort), channel.cancelTask)).IsCanceled)
                 {
+                    channel.Dispose();
                     throw new TaskCanceledException();
                 }
                 channel.client.SendBufferSize = MaxBufferSize;
@@ -80,6 +81,7 @@ namespace MireVio.ModelViewer
                 Task<TcpClient> acceptClientTask = channel.server.AcceptTcpClientAsync();
                 if ((await Task.WhenAny(acceptClientTask, channel.cancelTask)).IsCanceled)
                 {
+                    channel.Dispose();
                     throw new TaskCanceledException();
                 }
                 // The accept task is the one that completed here. If it faulted, Result throws an
@@ -205,8 +207,8 @@ namespace MireVio.ModelViewer
         }
 
         /// <summary>
-        /// A read of 0 means the peer closed the stream. The loop then stops with the buffer only
-        /// partly filled.
+        /// A read of 0 means the peer closed the stream, which ends the read with an
+        /// EndOfStreamException.
         /// </summary>
         private async Task ReadFullyAsync(byte[] buffer, int count)
         {
@@ -216,7 +218,7 @@ namespace MireVio.ModelViewer
                 int read = await serverStream.ReadAsync(buffer, offset, count - offset);
                 if (read <= 0)
                 {
-                    break;
+                    throw new EndOfStreamException();
                 }
                 offset += read;
             }

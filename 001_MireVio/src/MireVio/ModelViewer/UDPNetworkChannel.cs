@@ -46,7 +46,7 @@ namespace MireVio.ModelViewer
                 // Binds the port at creation. If another socket already holds it, this throws a
                 // SocketException.
                 channel.server = new UdpClient(channel.receiveEndpoint);
-                channel.server.Client.SendBufferSize = MaxBufferSize;
+                channel.server.Client.ReceiveBufferSize = MaxBufferSize;
             }
             return channel;
         }

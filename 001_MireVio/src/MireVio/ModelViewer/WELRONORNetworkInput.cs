@@ -135,12 +135,12 @@ namespace MireVio.ModelViewer
         }
 
         /// <summary>
-        /// Copies the first _touchCount touches. This requires _touchCount to be at most 5 and
-        /// _unityTouches to hold that many entries.
+        /// Copies the first _touchCount touches, at most the five that serializableTouches holds.
+        /// This requires _unityTouches to hold that many entries.
         /// </summary>
         public void OnBeforeSerialize()
         {
-            for (int i = 0; i < _touchCount; i++)
+            for (int i = 0; i < _touchCount && i < serializableTouches.Length; i++)
             {
                 if (serializableTouches[i] == null)
                 {
@@ -157,7 +157,7 @@ namespace MireVio.ModelViewer
         /// </summary>
         public void OnAfterDeserialize()
         {
-            for (int i = 0; i < _touchCount; i++)
+            for (int i = 0; i < _touchCount && i < serializableTouches.Length; i++)
             {
                 _unityTouches[i].position = serializableTouches[i].position;
                 _unityTouches[i].phase = serializableTouches[i].phase;

@@ -20,10 +20,11 @@ namespace MireVio.ModelViewer.UI
 
         void OnEnable()
         {
-            // The sprite at enable time is taken as the original; re-enabling while swapped makes
-            // the alternate sprite the new original.
-            originalSprite = image.sprite;
+            // The sprite at the first enable is the original; a later enable keeps it and shows
+            // the state that the controller has now.
+            if (originalSprite == null) originalSprite = image.sprite;
             fullscreenController.onFullscreenChanged += OnFullscreenChanged;
+            OnFullscreenChanged(fullscreenController.IsFullscreen);
         }
 
         void OnDisable()
@@ -32,12 +33,12 @@ namespace MireVio.ModelViewer.UI
         }
 
         /// <summary>
-        /// Toggles rather than reading the flag, so it stays correct only if every change event is
-        /// received.
+        /// Swaps only when the shown sprite does not match the flag, so the alternate sprite shows
+        /// exactly while fullscreen.
         /// </summary>
         void OnFullscreenChanged(bool isFullscreen)
         {
-            SwapSprite();
+            if ((image.sprite == alternateSprite) != isFullscreen) SwapSprite();
         }
          
         void SwapSprite()
