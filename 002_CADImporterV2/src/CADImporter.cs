@@ -127,7 +127,7 @@ public class CADImporter
             return gameObjects;
         }
         //处理模型
-        var mesh = (Mesh)null;
+        Mesh mesh = null;
         List<int> triangles=new List<int>();
         List<Vector3> vertices = new List<Vector3>();
         List<Vector3> normals = new List<Vector3>();
@@ -1184,7 +1184,7 @@ public class CADImporter
         {
             // Each new group goes to the front, so once all five exist they hold indices 0-4 and
             // the annotations start at index 5.
-            var Undefinde = GDTCreateRootNode(gdt, "Undefinde");
+            var Undefined = GDTCreateRootNode(gdt, "Undefinde");
             var Note = GDTCreateRootNode(gdt, "Node");
             var FCF = GDTCreateRootNode(gdt, "Feature Control Frame");
             var Dim = GDTCreateRootNode(gdt, "Dimension");
@@ -1217,7 +1217,7 @@ public class CADImporter
                 }
                 else
                 {
-                    child.SetParent(Undefinde);
+                    child.SetParent(Undefined);
                 }
             }
         }
@@ -1225,16 +1225,16 @@ public class CADImporter
 
     private Transform GDTCreateRootNode(Transform GDT, string rootNodeName)
     {
-        var Undefinde = GDT.Find(rootNodeName);
-        if (Undefinde == null)
+        var rootNode = GDT.Find(rootNodeName);
+        if (rootNode == null)
         {
             var go = new GameObject();
             go.name = rootNodeName;
             go.transform.SetParent(GDT);
             go.transform.SetAsFirstSibling();
-            Undefinde = go.transform;
+            rootNode = go.transform;
         }
-        return Undefinde;
+        return rootNode;
     }
 
     private static string GetCADString(string cadPath, CADImporterOption option)
@@ -1257,10 +1257,9 @@ public class CADImporter
                     ProgressLogs = new List<ProgressLog>();
                 }
             }
-            int index1 = cadPath.LastIndexOf(".");
             // The progress key is the input path with its extension replaced by .log. GetProgress
             // uses the same rule.
-            string logPath = cadPath.Substring(0, index1) + ".log";
+            string logPath = cadPath.Substring(0, index) + ".log";
             ProgressLog logEntity = new ProgressLog();
             logEntity.count = 3;
             logEntity.currentLog = "Reading a STEP file..";
@@ -1271,12 +1270,12 @@ public class CADImporter
             }
             // The directory is cut at the last '/', and watch_changed normalises to '/', so
             // progress matching expects forward-slash paths.
-            int index2 = cadPath.LastIndexOf("/") + 1;
-            string _dirPath_Default = cadPath.Substring(0, index2);
-            var watcher = WatcherStrat(_dirPath_Default, "*.log", true, true);
+            int dirLength = cadPath.LastIndexOf("/") + 1;
+            string dirPath = cadPath.Substring(0, dirLength);
+            var watcher = WatcherStart(dirPath, "*.log", true, true);
 
-            byte[] bytes1 = Encoding.UTF8.GetBytes(cadPath);
-            cadPath = Encoding.UTF8.GetString(bytes1);
+            byte[] pathBytes = Encoding.UTF8.GetBytes(cadPath);
+            cadPath = Encoding.UTF8.GetString(pathBytes);
             //转换stp为x3d
             IntPtr p;
             try
@@ -1314,8 +1313,8 @@ public class CADImporter
     {       
         // A fresh importer per import means the DEF, appearance and material caches never carry
         // over between files.
-        CADImporter cConvert = new CADImporter();
-        GameObject s = cConvert.ReadCAD(str_out, option.renderShader, option.meshResolution, option.usePhysicalMaterialColor, option.useMetallic); 
+        CADImporter importer = new CADImporter();
+        GameObject s = importer.ReadCAD(str_out, option.renderShader, option.meshResolution, option.usePhysicalMaterialColor, option.useMetallic); 
         if (s == null)
         {
             return null;
@@ -1356,7 +1355,7 @@ public class CADImporter
         // Unity objects may only be created there.
         SynchronizationContext MainContext = null;
         MainContext = SynchronizationContext.Current;
-        Task _threadSql = new Task(() =>
+        Task importTask = new Task(() =>
         {
            
             // A failed read or conversion still calls back, with null.
@@ -1370,12 +1369,12 @@ public class CADImporter
                 Debug.LogException(e);
             }
             MainContext.Post(delegate (object x) {
-                GameObject _progressout = SetCADScene(str_out, option);
+                GameObject model = SetCADScene(str_out, option);
                 // The callback runs on the main thread.
-                callback(_progressout);
+                callback(model);
             }, null);
         });
-        _threadSql.Start();
+        importTask.Start();
 
     }
     public static void TaskImport(string cadPath, Action<GameObject> callback)
@@ -1386,7 +1385,7 @@ public class CADImporter
         MainContext = SynchronizationContext.Current;
         CADImporterOption option = new CADImporterOption();
         option.renderShader = Resources.Load<Material>("Materials/RenderMat").shader;
-        Task _threadSql = new Task(() =>
+        Task importTask = new Task(() =>
         {
 
             string str_out = null;
@@ -1399,11 +1398,11 @@ public class CADImporter
                 Debug.LogException(e);
             }
             MainContext.Post(delegate (object x) {
-                GameObject _progressout = SetCADScene(str_out, option);
-                callback(_progressout);
+                GameObject model = SetCADScene(str_out, option);
+                callback(model);
             }, null);
         });
-        _threadSql.Start();
+        importTask.Start();
 
     }
 
@@ -1458,8 +1457,8 @@ public class CADImporter
         {
             return null;
         }
-        int index1 = cadPath.LastIndexOf(".");
-        string logPath = cadPath.Substring(0, index1) + ".log";
+        int index = cadPath.LastIndexOf(".");
+        string logPath = cadPath.Substring(0, index) + ".log";
         lock (progressLock)
         {
             return ProgressLogs.Find(x => x.path == logPath);
@@ -1468,7 +1467,7 @@ public class CADImporter
 
     #region Watcher
     //初始化文件系统状态监视器实例
-    private static FileSystemWatcher WatcherStrat(string StrWarcherPath, string FilterType, bool IsEnableRaising, bool IsInclude)
+    private static FileSystemWatcher WatcherStart(string StrWatcherPath, string FilterType, bool IsEnableRaising, bool IsInclude)
     {
 
 
@@ -1481,7 +1480,7 @@ public class CADImporter
                      NotifyFilters.Size |//大小修改侦听
                      NotifyFilters.LastWrite | NotifyFilters.LastAccess | NotifyFilters.CreationTime |
                      NotifyFilters.Security;
-        watcher.Path = StrWarcherPath;
+        watcher.Path = StrWatcherPath;
         watcher.Created += watch_created;
         watcher.Changed += watch_changed;
         watcher.Deleted += watch_deleted;
