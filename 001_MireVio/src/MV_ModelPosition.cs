@@ -46,14 +46,14 @@ public class MV_ModelPosition : MonoBehaviour
 
     public void SavePositionRotationZoom(int modelIndex)
     {
-        Transform transform = hologramCamera.transform;
+        Transform cameraTransform = hologramCamera.transform;
         // Saving an index that already exists overwrites the stored entry, so an index never holds
         // more than one pose.
         if (savedData.TryGetValue(modelIndex, out ModelPositionData savedModelData))
         {
 
-            savedModelData.cameraPosition = transform.position;
-            savedModelData.cameraRotation = transform.rotation;
+            savedModelData.cameraPosition = cameraTransform.position;
+            savedModelData.cameraRotation = cameraTransform.rotation;
             savedModelData.cameraSize = hologramCamera.CameraProperties.Size;
 
 
@@ -61,7 +61,7 @@ public class MV_ModelPosition : MonoBehaviour
         else
         {
             // create appropriate data
-            ModelPositionData newMPD = new ModelPositionData(transform.position, transform.rotation, hologramCamera.CameraProperties.Size);
+            ModelPositionData newMPD = new ModelPositionData(cameraTransform.position, cameraTransform.rotation, hologramCamera.CameraProperties.Size);
             savedData.Add(modelIndex, newMPD);
         }
 

@@ -108,17 +108,17 @@ public class MV_MouseInputPasser : MonoBehaviour
     {
         // Input is captured only in the focused 2D build, and only once the channel exists.
         if ( inputChannel == null || !dma.Is2D || UnityEngine.Application.isEditor || !Win32Utility.IsMainUnityBuildWindowFocused() ) return;
-        bool panel = EventSystem.current.IsPointerOverGameObject();
-        if ( panel != isOverPanel )
+        bool pointerOverPanel = EventSystem.current.IsPointerOverGameObject();
+        if ( pointerOverPanel != isOverPanel )
             isOverPanelChanged = true;
-        isOverPanel = panel;
+        isOverPanel = pointerOverPanel;
         
         if ( isOverPanelChanged )
         {
             isOverPanelChanged = false;
             // The system cursor is hidden over the scene only when an occlusion system is active;
             // over the UI panel it is always shown.
-            Cursor.visible = (Application.isEditor || occlusion == null) || panel;
+            Cursor.visible = (Application.isEditor || occlusion == null) || pointerOverPanel;
         }
         WELRONORNetworkInput message = WELRONORNetworkInput.CreateFromCurrentFrame(isOverPanel);
         // The queue is shared with the send thread, so every access is locked.
@@ -236,7 +236,7 @@ public class MV_MouseInputPasser : MonoBehaviour
         
         while ( isActiveAndEnabled )
         {
-            WELRONORNetworkInput newfrm = null;
+            WELRONORNetworkInput latestFrame = null;
             lock ( nextInputFrames )
             {
                 // Every pending frame is applied in order, but only the newest one decides whether
@@ -244,15 +244,15 @@ public class MV_MouseInputPasser : MonoBehaviour
                 while ( nextInputFrames.TryDequeue(out (WELRONORNetworkInput inputFrame, DateTime time) next) )
                 {
                     WELRONORNetworkInput.AddFrame(next.inputFrame);
-                    newfrm = next.inputFrame;
+                    latestFrame = next.inputFrame;
                     inputChannel.framesProcessed++;
                 }
             }
 
-            if ( newfrm != null && cursor3D != null )
+            if ( latestFrame != null && cursor3D != null )
             {
                 // Cursor is disabled when hovering over the panel
-                bool enableCursor = !newfrm.isOverPanel;
+                bool enableCursor = !latestFrame.isOverPanel;
                 cursor3D.enabled = enableCursor;
                 cursor3D.cursorGameObject.SetActive(enableCursor);
             }

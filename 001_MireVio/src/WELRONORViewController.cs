@@ -12,8 +12,8 @@ public class WELRONORViewController : MonoBehaviour
 {  
     // "Private"
     DualMonitorApplicationManager manager;
-    DualMonitorApplicationBaseIPC iPC;
-    UIController uIController;
+    DualMonitorApplicationBaseIPC ipc;
+    UIController uiController;
 
     void Awake()
     {
@@ -33,9 +33,9 @@ public class WELRONORViewController : MonoBehaviour
         // manager is used to select display to open the welronor view (dont change this)
         manager = GetComponent<DualMonitorApplicationManager>();
         // ipc stands for inter process communication (dma (dual monitor applicationManager) talking with the ipc to comunicate with 2d app also dont change this)
-        iPC = FindAnyObjectByType<DualMonitorApplicationBaseIPC>();
+        ipc = FindAnyObjectByType<DualMonitorApplicationBaseIPC>();
         // ui controller controlls the loading spinners for the 2d and welronor launch aswell as the build loading spinner
-        uIController = FindAnyObjectByType<UIController>();
+        uiController = FindAnyObjectByType<UIController>();
         // This should happen before the 2D/3D windows get opened
         if (WELRONORDisplaySystem.IsLoading)
         {
@@ -63,7 +63,7 @@ public class WELRONORViewController : MonoBehaviour
         // With no holographic display nothing launches and the loading panel is not shown.
         if (WELRONORDisplaySystem.WELRONORDisplayCount > 0)
         {
-            uIController.ToggleLoadingPanel(UIController.LoadStatus.LKGVIEW);
+            uiController.ToggleLoadingPanel(UIController.LoadStatus.LKGVIEW);
             manager.StartProcess();
             Debug.Log("relaunch new process");
         }

@@ -162,7 +162,7 @@ namespace MireVio.ModelViewer
             float halfHeight = 10f;  // Always use 10 for height
 
             // Log the fixed values for debugging
-            Debug.Log($"[{(dma?.IsWELRONOR == true ? "WELRONOR" : "Non-WELRONOR")}] Camera Size received: {cameraSize}, but using fixed size: {10f}");
+            Debug.Log($"[{(dma?.IsWELRONOR == true ? "WELRONOR" : "Non-WELRONOR")}] Camera Size received: {cameraSize}, but using fixed size: {halfHeight}");
             Debug.Log($"[{(dma?.IsWELRONOR == true ? "WELRONOR" : "Non-WELRONOR")}] Creating box with halfWidth: {halfWidth}, halfHeight: {halfHeight}");
 
             // Create left border with subdivisions

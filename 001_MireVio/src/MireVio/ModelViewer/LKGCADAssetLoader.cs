@@ -20,7 +20,7 @@ namespace MireVio.ModelViewer {
     public Task<ModelLoadResults> LoadModel(string filePath, ModelLoadContext context) {
       var tcs = new TaskCompletionSource<ModelLoadResults>();
       var startTime = System.DateTime.Now;
-      string name = Path.GetFileNameWithoutExtension(filePath);
+      string modelName = Path.GetFileNameWithoutExtension(filePath);
 
       Debug.Log(@"Calling CADImporter.TaskImport(" + filePath + ", ...)...");
       // The task finishes only when the import callback runs; no path here sets an exception.
@@ -32,12 +32,12 @@ namespace MireVio.ModelViewer {
                     tcs.TrySetResult(new ModelLoadResults { gameObject = null, animationNames = null });
                     return;
                   }
-                  mainObject.name = name;
+                  mainObject.name = modelName;
                   // instead of using EdgesLines scripts, we will use the vertex color for lines (if available)
-                  foreach (var go in mainObject.GetComponentsInChildren<EdgesLines>()) {
+                  foreach (var edgesLines in mainObject.GetComponentsInChildren<EdgesLines>()) {
                     // Edge-line scripts are disabled because edges come from vertex colour
                     // instead.
-                    go.enabled = false;
+                    edgesLines.enabled = false;
                   }
 
                   // we're going to replace all shaders with the Vertex Color version

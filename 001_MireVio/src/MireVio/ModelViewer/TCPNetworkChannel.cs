@@ -158,8 +158,8 @@ namespace MireVio.ModelViewer
             Task task;
             if (pendingWrites.Count > 0)
             {
-                var lastVar = pendingWrites[pendingWrites.Count - 1];
-                task = SendTask(data, length, lastVar);
+                var lastWrite = pendingWrites[pendingWrites.Count - 1];
+                task = SendTask(data, length, lastWrite);
             }
             else
             {

@@ -101,16 +101,16 @@ namespace MireVio.ModelViewer.UI
             {
                 // Assumes the clip is registered under its own name in the Animation component.
                 var animationState = currentAnimation[currentAnimation.clip.name];
-                float normalizedTime = 0;
+                float clipTime = 0;
                 // Wraps looping time into one clip length; the zero check avoids a modulo by zero.
                 if (currentAnimation.clip.length == 0)
-                    normalizedTime = 0;
+                    clipTime = 0;
                 else
-                    normalizedTime = animationState.time % currentAnimation.clip.length;
+                    clipTime = animationState.time % currentAnimation.clip.length;
                 if (animationCurrentTime != null)
-                    animationCurrentTime.text = FormatClipTime(normalizedTime, false);
+                    animationCurrentTime.text = FormatClipTime(clipTime, false);
                 if (animationTimeline != null)
-                    animationTimeline.value = normalizedTime;
+                    animationTimeline.value = clipTime;
                 if (playPauseButton != null)
                 {
                     // Speeds other than 0 and 1 leave the icon unchanged.
@@ -134,11 +134,11 @@ namespace MireVio.ModelViewer.UI
         {
             if (currentAnimation == null || currentAnimation.clip == null)
                 return;
-            var ctimer = currentAnimation[currentAnimation.clip.name];
-            if (ctimer.speed == 0)
-                ctimer.speed = 1;
+            var animationState = currentAnimation[currentAnimation.clip.name];
+            if (animationState.speed == 0)
+                animationState.speed = 1;
             else
-                ctimer.speed = 0;
+                animationState.speed = 0;
             if (dma.Is2D)
                 dma.ipc.SendData("PlayPause");
         }

@@ -49,12 +49,12 @@ namespace MireVio.ModelViewer.UI
         {
             if (CanDrag)
             {
-                Vector2 scale = eventData.delta;
+                Vector2 delta = eventData.delta;
                 if (canvas != null)
                 {
-                    scale /= canvas.scaleFactor;
+                    delta /= canvas.scaleFactor;
                 }
-                target.anchoredPosition += scale;
+                target.anchoredPosition += delta;
                 OnDragUpdateEvent?.Invoke();
             }
         }

@@ -195,19 +195,19 @@ namespace MireVio.ModelViewer.UI
                 // goal; completion requires every value to land exactly.
                 for (var i = 0; i < values.Length; i++)
                 {
-                    var pvar = velocities[i];
-                    var psign = Math.Sign(pvar);
-                    var pdist = Math.Abs(goalValues[i] - values[i]);
-                    var vamt = Math.Abs(pvar * dt);
-                    if (vamt >= pdist)
+                    var velocity = velocities[i];
+                    var direction = Math.Sign(velocity);
+                    var remaining = Math.Abs(goalValues[i] - values[i]);
+                    var step = Math.Abs(velocity * dt);
+                    if (step >= remaining)
                     {
-                        vamt = pdist;
+                        step = remaining;
                     }
                     else
                     {
                         completelyFinished = false;
                     }
-                    values[i] += psign * vamt;
+                    values[i] += direction * step;
                 }
 
                 if (completelyFinished)

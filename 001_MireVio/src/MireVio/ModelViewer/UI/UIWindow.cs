@@ -192,15 +192,15 @@ namespace MireVio.ModelViewer.UI
 
 		void GetCanvasEdges(float edgeTolerance = 20f)
 		{
-			Vector2 sizeDelta = canvas.GetComponent<RectTransform>().rect.size;
+			Vector2 canvasSize = canvas.GetComponent<RectTransform>().rect.size;
 
 			canvasLeftEdge = 0 + edgeTolerance;
-			canvasRightEdge = sizeDelta.x - edgeTolerance;
-			canvasTopEdge = sizeDelta.y - edgeTolerance;
+			canvasRightEdge = canvasSize.x - edgeTolerance;
+			canvasTopEdge = canvasSize.y - edgeTolerance;
 			canvasBottomEdge = 0 + edgeTolerance;
 		}
 
-		string IsMouseOnEdge()
+		string GetMouseEdge()
 		{
 			Vector2 mousePositionOnCanvas = GetMousePositionOnCanvas();
 
@@ -220,10 +220,10 @@ namespace MireVio.ModelViewer.UI
 
 		void SnapToSide()
 		{
-			string isMouseOnEdgeResult = IsMouseOnEdge();
+			string mouseEdge = GetMouseEdge();
 
 
-			if (isMouseOnEdgeResult == "RIGHT")
+			if (mouseEdge == "RIGHT")
 			{
 				// Half the canvas width, centred a quarter width from the middle. Example: width
 				// 1920 gives 960 wide at x 480, which covers the right half. The camera then keeps
@@ -238,7 +238,7 @@ namespace MireVio.ModelViewer.UI
 
 				isSnappedToEdge = true;
 			}
-			else if (isMouseOnEdgeResult == "LEFT")
+			else if (mouseEdge == "LEFT")
 			{
 				rectTransform.sizeDelta = new Vector2(canvasRect.sizeDelta.x / 2, canvasRect.sizeDelta.y);
 				// Mirror of the right snap: the window covers the left half and the camera draws
@@ -300,9 +300,9 @@ namespace MireVio.ModelViewer.UI
 
 			if (draggableHeader.IsDragging)
 			{
-				string isMouseOnEdgeResult = IsMouseOnEdge();
+				string mouseEdge = GetMouseEdge();
 
-				if (isMouseOnEdgeResult == "RIGHT")
+				if (mouseEdge == "RIGHT")
 				{
 					// The indicator is sized only when it turns on, so it is not repositioned on
 					// every drag update.
@@ -316,7 +316,7 @@ namespace MireVio.ModelViewer.UI
 						pdfDragIndicator.SetActive(true);
 					}
 				}
-				else if (isMouseOnEdgeResult == "LEFT")
+				else if (mouseEdge == "LEFT")
 				{
 					if (!pdfDragIndicator.activeSelf)
 					{
@@ -358,8 +358,7 @@ namespace MireVio.ModelViewer.UI
 
 			Image image = pdfDragIndicator.AddComponent<Image>();
 			// Light blue with low alpha, so the target half stays visible beneath it.
-			Color32 greyColor = new Color32(179, 215, 255, 16);
-			image.color = greyColor;
+			image.color = new Color32(179, 215, 255, 16);
 		}
 
 		void OnDragBegin()
