@@ -260,14 +260,14 @@ public class SliceViewHandler : MonoBehaviour
 
         // The first renderer's centre seeds the box with zero size. Encapsulate then grows it to
         // cover every renderer.
-        Renderer[] models = model == null ? new Renderer[]{} : model.GetComponentsInChildren<Renderer>();
+        Renderer[] renderers = model == null ? new Renderer[]{} : model.GetComponentsInChildren<Renderer>();
         
         // get collective bounds of the collision box for the 3d model; a model without renderers
         // has empty bounds at the origin
-        currentModelBounds = new Bounds(models.Length > 0 ? models[0].bounds.center : Vector3.zero, Vector3.zero);
-        foreach (Renderer m in models)
+        currentModelBounds = new Bounds(renderers.Length > 0 ? renderers[0].bounds.center : Vector3.zero, Vector3.zero);
+        foreach (Renderer renderer in renderers)
         {
-            currentModelBounds.Encapsulate(m.bounds);
+            currentModelBounds.Encapsulate(renderer.bounds);
         }
 
         if (dma.Is2D)
@@ -282,13 +282,13 @@ public class SliceViewHandler : MonoBehaviour
     void GetBounds()
     {
 
-        Renderer[] models = mvl.ActiveModel.gameObject.GetComponentsInChildren<Renderer>();
+        Renderer[] renderers = mvl.ActiveModel.gameObject.GetComponentsInChildren<Renderer>();
         
         // get collective bounds of the collision box for the 3d model
-        currentModelBounds = new Bounds(models.Length > 0 ? models[0].bounds.center : Vector3.zero, Vector3.zero);
-        foreach (Renderer m in models)
+        currentModelBounds = new Bounds(renderers.Length > 0 ? renderers[0].bounds.center : Vector3.zero, Vector3.zero);
+        foreach (Renderer renderer in renderers)
         {
-            currentModelBounds.Encapsulate(m.bounds);
+            currentModelBounds.Encapsulate(renderer.bounds);
         }
 
         if (dma.Is2D)
@@ -302,8 +302,8 @@ public class SliceViewHandler : MonoBehaviour
     public void FlipXPlane(bool isFlipped)
     {
         // 90f, 270f = +x cross sections
-        Vector3 newRotation1 = new Vector3(0, 270f, 0);
-        Vector3 newRotation2 = new Vector3(0, 90f, 0);
+        Vector3 flippedRotation = new Vector3(0, 270f, 0);
+        Vector3 unflippedRotation = new Vector3(0, 90f, 0);
 
         if (dma.Is2D)
         {
@@ -313,11 +313,11 @@ public class SliceViewHandler : MonoBehaviour
             {
                 // On the control screen the toggle state decides, and that state is forwarded. On
                 // the display the argument from the message decides.
-                slicePlaneX.transform.rotation = Quaternion.Euler(newRotation1);
+                slicePlaneX.transform.rotation = Quaternion.Euler(flippedRotation);
 
             } else if (!newIsFlipped)
             {
-                slicePlaneX.transform.rotation = Quaternion.Euler(newRotation2);
+                slicePlaneX.transform.rotation = Quaternion.Euler(unflippedRotation);
             }
         
             ipc.SendData($"FlipXPlane:{newIsFlipped}");
@@ -326,11 +326,11 @@ public class SliceViewHandler : MonoBehaviour
         {
             if (isFlipped)
             {
-                slicePlaneX.transform.rotation = Quaternion.Euler(newRotation1);
+                slicePlaneX.transform.rotation = Quaternion.Euler(flippedRotation);
 
             } else if (!isFlipped)
             {
-                slicePlaneX.transform.rotation = Quaternion.Euler(newRotation2);
+                slicePlaneX.transform.rotation = Quaternion.Euler(unflippedRotation);
             }
         }
         
@@ -341,8 +341,8 @@ public class SliceViewHandler : MonoBehaviour
     {
         // angle "90" between planes, starting from the "original" position
         // 90f,0,0 = +y cross sections
-        Vector3 newRotation1 = new Vector3(90f, 0, 0f);
-        Vector3 newRotation2 = new Vector3(-90f, 0f, 0f);
+        Vector3 flippedRotation = new Vector3(90f, 0, 0f);
+        Vector3 unflippedRotation = new Vector3(-90f, 0f, 0f);
         
         if (dma.Is2D)
         {
@@ -350,11 +350,11 @@ public class SliceViewHandler : MonoBehaviour
             
             if (newIsFlipped)
             {
-                slicePlaneY.transform.rotation = Quaternion.Euler(newRotation1);
+                slicePlaneY.transform.rotation = Quaternion.Euler(flippedRotation);
 
             } else if (!newIsFlipped)
             {
-                slicePlaneY.transform.rotation = Quaternion.Euler(newRotation2);
+                slicePlaneY.transform.rotation = Quaternion.Euler(unflippedRotation);
             }
         
             ipc.SendData($"FlipYPlane:{newIsFlipped}");
@@ -363,11 +363,11 @@ public class SliceViewHandler : MonoBehaviour
         {
             if (isFlipped)
             {
-                slicePlaneY.transform.rotation = Quaternion.Euler(newRotation1);
+                slicePlaneY.transform.rotation = Quaternion.Euler(flippedRotation);
 
             } else if (!isFlipped)
             {
-                slicePlaneY.transform.rotation = Quaternion.Euler(newRotation2);
+                slicePlaneY.transform.rotation = Quaternion.Euler(unflippedRotation);
             }
         }
     }
@@ -375,8 +375,8 @@ public class SliceViewHandler : MonoBehaviour
     public void FlipZPlane(bool isFlipped)
     {
         // A 0 or 180 degree turn about X reverses the plane's facing along Z.
-        Vector3 newRotation1 = new Vector3(0f,0,0f);
-        Vector3 newRotation2 = new Vector3(180f, 0f, 0f);
+        Vector3 flippedRotation = new Vector3(0f,0,0f);
+        Vector3 unflippedRotation = new Vector3(180f, 0f, 0f);
         
         if (dma.Is2D)
         {
@@ -384,11 +384,11 @@ public class SliceViewHandler : MonoBehaviour
             
             if (newIsFlipped)
             {
-                slicePlaneZ.transform.rotation = Quaternion.Euler(newRotation1);
+                slicePlaneZ.transform.rotation = Quaternion.Euler(flippedRotation);
 
             } else if (!newIsFlipped)
             {
-                slicePlaneZ.transform.rotation = Quaternion.Euler(newRotation2);
+                slicePlaneZ.transform.rotation = Quaternion.Euler(unflippedRotation);
             }
         
             ipc.SendData($"FlipZPlane:{newIsFlipped}");
@@ -397,11 +397,11 @@ public class SliceViewHandler : MonoBehaviour
         {
             if (isFlipped)
             {
-                slicePlaneZ.transform.rotation = Quaternion.Euler(newRotation1);
+                slicePlaneZ.transform.rotation = Quaternion.Euler(flippedRotation);
 
             } else if (!isFlipped)
             {
-                slicePlaneZ.transform.rotation = Quaternion.Euler(newRotation2);
+                slicePlaneZ.transform.rotation = Quaternion.Euler(unflippedRotation);
             }
             
             ipc.SendData($"FlipZPlane:{isFlipped}");

@@ -128,9 +128,9 @@ public class TreeNode<T>
     {
 
         // Prints one dash per level, for example "--Wheel" at depth 2.
-        string spaces = new string('-', depth);
+        string indent = new string('-', depth);
        
-        var result = $"{spaces}{Name}\n";
+        var result = $"{indent}{Name}\n";
 
         if (Children.Count == 0)
             return result;
@@ -144,9 +144,9 @@ public class TreeNode<T>
     private string PrintDetailedTree(int depth=0)
     {
 
-        string spaces = new string('-', depth);
+        string indent = new string('-', depth);
        
-        var result = $"{spaces}Node: {Name} (GameObject: {GameObject.name})\n";
+        var result = $"{indent}Node: {Name} (GameObject: {GameObject.name})\n";
 
         if (Children.Count == 0)
             return result;

@@ -266,9 +266,9 @@ public class UIController : MonoBehaviour
     }
 
     private void MatchDepthOfFieldTextToSlider() {
-        float dofOffset = 100;
+        float decimalScale = 100;
         // The value is floored to two decimals for display, so 0.4567 shows as 0.45.
-        float dofValue = Mathf.Floor(depthOfFieldSlider.value * dofOffset) / dofOffset;
+        float dofValue = Mathf.Floor(depthOfFieldSlider.value * decimalScale) / decimalScale;
         depthOfFieldNumber.text = dofValue.ToString();
     }
 
@@ -522,10 +522,10 @@ public class UIController : MonoBehaviour
         }
     }
 
-    private void DarkenImageColor(GameObject obj, bool value) {
-        Image[] images = obj.GetComponentsInChildren<Image>();
+    private void DarkenImageColor(GameObject target, bool darken) {
+        Image[] images = target.GetComponentsInChildren<Image>();
         foreach (Image image in images) {
-            if (value) {
+            if (darken) {
                 // The child named "Background" is skipped, so the slider track keeps its own
                 // colour.
                 if (image.gameObject.name != "Background") {
@@ -545,16 +545,16 @@ public class UIController : MonoBehaviour
     }
 
     private void VersionTextHandler() {
-        float value;
+        float versionTextY;
         if (animationPanel.activeSelf) {
             // This lifts the version text above the animation panel: panel height plus half the
             // text height. For a 200-high panel and 30-high text, y = 215.
-            value = animationPanel.GetComponent<RectTransform>().rect.height + buildVersionRT.rect.height / 2;
-            buildVersionRT.anchoredPosition = new Vector3(buildVersionRT.anchoredPosition.x, value);
+            versionTextY = animationPanel.GetComponent<RectTransform>().rect.height + buildVersionRT.rect.height / 2;
+            buildVersionRT.anchoredPosition = new Vector3(buildVersionRT.anchoredPosition.x, versionTextY);
         } else {
             // With the animation panel hidden, the text sits half its own height above the anchor.
-            value = 0 + buildVersionRT.rect.height / 2;
-            buildVersionRT.anchoredPosition = new Vector3(buildVersionRT.anchoredPosition.x, value);
+            versionTextY = 0 + buildVersionRT.rect.height / 2;
+            buildVersionRT.anchoredPosition = new Vector3(buildVersionRT.anchoredPosition.x, versionTextY);
         }
     }
 
